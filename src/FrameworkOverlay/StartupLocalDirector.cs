@@ -39,6 +39,9 @@ public class StartupLocalDirector : LocalDirector
         // Banking
         m_bankService = GlobalDirector.Service<BankService>();
 
+        // Attribution
+        m_attributionService = GlobalDirector.Service<AttributionService>();
+
         // Localisation
         m_localisationService = GlobalDirector.Service<LocalisationService>();
         if(!m_localisationService.m_loaded)
@@ -51,9 +54,6 @@ public class StartupLocalDirector : LocalDirector
         {
             OnLanguageLoaded();
         }
-
-        // Attribution
-        m_attributionService = GlobalDirector.Service<AttributionService>();
 
         // Ads
         m_adService = GlobalDirector.Service<AdService>();

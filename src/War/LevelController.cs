@@ -406,7 +406,7 @@ namespace War
         {
             foreach (KeyValuePair<int, CardView> cardView in m_playerHandController.m_playerHandView.CardViews)
             {
-                cardView.Value.PlayDetach();
+                cardView.Value.PlayDetach(null);
                 // Each hand card is detached 0.2 s after the previous, so five cards take one
                 // second before the callback.
                 yield return new WaitForSeconds(0.2f);

@@ -144,9 +144,9 @@ namespace War
                 }
                 else
                 {
-                    // Loops until the random value differs from SortDataType.None, which is not a
-                    // usable sort criterion.
-                    while (m_questionType == SortDataType.None)
+                    // Loops until the random value differs from SortDataType.Unspecified, which is not
+                    // a usable sort criterion.
+                    while (m_questionType == SortDataType.Unspecified)
                     {
                         m_questionType = RandomUtils.RandomEnum<SortDataType>();
                     }

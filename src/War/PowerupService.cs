@@ -119,7 +119,7 @@ namespace War
         {
             // Converts the currency ID back into the enum; it assumes only powerup listeners call
             // this handler.
-            OnPowerupAmountChanged.SafeInvoke(Json.JsonWrapper.AsEnum<PowerupType>(currencyID));
+            OnPowerupAmountChanged.SafeInvoke(CoreFramework.Json.JsonWrapper.AsEnum<PowerupType>(currencyID));
         }
 
         private void GainPowerUpWithAd(PowerupType type, Action<bool> callback)

@@ -1,0 +1,8 @@
+namespace CoreFramework.Json
+{
+	public interface ISerializable
+	{
+		object Serialize();
+		void Deserialize(object data);
+	}
+}

@@ -1,8 +1,0 @@
-using CoreFramework;
-
-using System;
-
-namespace FrameworkOverlay {
-	[Serializable]
-	public class DictionaryPages : SerializableDictionary<PageType, PageView> { }
-}
