@@ -110,5 +110,38 @@ namespace Tests
 			Assert.False(decided);
 			Assert.False(popups.HasPopupDisplayed());
 		}
+
+		[Fact]
+		public void MetadataIsNamedByFileLoadedAtInitOrOnDemandAndUnknownIDsAreNull()
+		{
+			Start();
+			MetadataService metadata = Service<MetadataService>();
+			var cards = (CardDataLoader)metadata.GetLoader<CardData>();
+
+			Assert.Equal(12, cards.GetAllItems().Count);
+			Assert.Equal("Images/MilitaryImages/Austin", cards.GetItem("Austin").m_frontImagePath);
+			Assert.Null(cards.GetItem("Atlantis"));
+			cards.GetAllItems().Clear();
+			Assert.Equal(0, cards.GetSortedCards()[0].m_index);
+			Assert.Equal(12, cards.GetAllItems().Count);
+
+			var players = (AIPlayerDataLoader)metadata.GetLoader<AIPlayerData>();
+			Assert.Empty(players.GetAllIDs());
+			Assert.Equal("AI_5", players.GetItem("AI_5").m_id);
+			Assert.Single(players.GetAllIDs());
+		}
+
+		[Fact]
+		public void FirstEncountersAreCountedAndSavedForTheNextStart()
+		{
+			Boot();
+			Service<FirstEncounterService>().SetEncountered("Tutorial_Test");
+			Service<FirstEncounterService>().SetEncountered("Tutorial_Test");
+
+			Restart();
+			RunUntil(() => ActiveScene == "MainMenu");
+			Assert.Equal(2, Service<FirstEncounterService>().GetNumberOfTimesEcountered("Tutorial_Test"));
+			Assert.False(Service<FirstEncounterService>().IsEncountered("Tutorial_Other"));
+		}
 	}
 }

@@ -97,6 +97,36 @@ namespace Tests
 			get { return SceneManager.GetActiveScene().name; }
 		}
 
+		/// <summary>Whether an object of that name, in any loaded scene, is on screen.</summary>
+		protected static bool IsShown(string objectName)
+		{
+			GameObject found = AllObjects().FirstOrDefault(go => go.name == objectName);
+			Assert.True(found != null, "no object " + objectName);
+			return found.activeInHierarchy;
+		}
+
+		protected static IEnumerable<GameObject> AllObjects()
+		{
+			var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt).ToList();
+			IEnumerable<GameObject> roots = scenes.SelectMany(scene => scene.GetRootGameObjects());
+			roots = roots.Concat(UnityEngine.Object.FindObjectsOfType<GlobalDirector>().Select(director => director.gameObject));
+			return roots.SelectMany(root => root.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject);
+		}
+
+		/// <summary>A serialized value the scene holds, as the inspector shows it.</summary>
+		protected static T Field<T>(object owner, string name)
+		{
+			for (Type type = owner.GetType(); type != null; type = type.BaseType)
+			{
+				System.Reflection.FieldInfo field = type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+				if (field != null)
+				{
+					return (T)field.GetValue(owner);
+				}
+			}
+			throw new MissingFieldException(owner.GetType().Name, name);
+		}
+
 		protected static string[] Texts()
 		{
 			return UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)).ToArray();

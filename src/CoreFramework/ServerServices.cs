@@ -18,8 +18,8 @@ namespace CoreFramework
 	}
 
 	/// <summary>
-	/// Watches the link to the server by asking for its time every k_interval seconds once
-	/// listening; OnConnectionChanged reports each change.
+	/// Watches the link to the server by asking for its time while listening; OnConnectionChanged
+	/// reports each change.
 	/// </summary>
 	public class ServerTimeService : Service
 	{
@@ -30,12 +30,11 @@ namespace CoreFramework
 
 		public event Action<bool> OnConnectionChanged;
 
+		/// <summary>Asks at once, then every k_interval seconds.</summary>
 		public void StartListening()
 		{
-			if (m_listening == null)
-			{
-				m_listening = GlobalDirector.ExecuteCoroutine(Listen());
-			}
+			m_listening.Stop();
+			m_listening = GlobalDirector.ExecuteCoroutine(Listen());
 		}
 
 		IEnumerator Listen()
