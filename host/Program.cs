@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using FrameworkOverlay;
+using CoreFramework;
 using War;
 
 namespace Host
@@ -82,6 +83,10 @@ namespace Host
 					EngineLoop.RunSeconds(Parse<float>(words[1]));
 					break;
 				case "texts":
+					foreach (PopupView popup in UnityEngine.Object.FindObjectsOfType<PopupView>())
+					{
+						Console.WriteLine("[popup " + popup.name + "]");
+					}
 					foreach (TMP_Text text in UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(t => !string.IsNullOrEmpty(t.text)))
 					{
 						Console.WriteLine(text.name + ": " + text.text);

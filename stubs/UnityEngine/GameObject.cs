@@ -77,15 +77,35 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
-			var component = (Component)Activator.CreateInstance(type, true);
-			component.m_gameObject = this;
-			m_components.Add(component);
-			FillSerializedFields(component);
-			if (component is MonoBehaviour mb && !m_asset)
+			return AddComponents(new[] { type })[0];
+		}
+
+		/// <summary>
+		/// Adds the components together, as a prefab holds them: a serialized reference to a type
+		/// that one of them has points at it; the rest get placeholders.
+		/// </summary>
+		internal List<Component> AddComponents(IEnumerable<Type> types)
+		{
+			var added = new List<Component>();
+			foreach (Type type in types)
 			{
-				EngineLoop.Register(mb);
+				var component = (Component)Activator.CreateInstance(type, true);
+				component.m_gameObject = this;
+				m_components.Add(component);
+				added.Add(component);
 			}
-			return component;
+			foreach (Component component in added)
+			{
+				FillSerializedFields(component);
+			}
+			foreach (Component component in added)
+			{
+				if (component is MonoBehaviour mb && !m_asset)
+				{
+					EngineLoop.Register(mb);
+				}
+			}
+			return added;
 		}
 
 		public T GetComponent<T>()
@@ -219,7 +239,12 @@ namespace UnityEngine
 					}
 					else if (typeof(Component).IsAssignableFrom(ft))
 					{
-						if (typeof(Transform).IsAssignableFrom(ft))
+						Component sibling = m_components.FirstOrDefault(c => c != component && !(c is Transform) && ft.IsInstanceOfType(c));
+						if (sibling != null)
+						{
+							field.SetValue(component, sibling);
+						}
+						else if (typeof(Transform).IsAssignableFrom(ft))
 						{
 							field.SetValue(component, CreatePlaceholder(FieldName(field)).transform);
 						}
@@ -290,19 +315,16 @@ namespace UnityEngine
 			EngineLoop.BeginBatch();
 			try
 			{
-				foreach (Component c in original.m_components.ToList())
+				List<Component> originals = original.m_components.Where(c => !(c is Transform) && !c.m_destroyed).ToList();
+				List<Component> copies = clone.AddComponents(originals.Select(c => c.GetType()));
+				for (int i = 0; i < originals.Count; i++)
 				{
-					if (c is Transform || c.m_destroyed)
+					foreach (FieldInfo field in SerializedFields(originals[i].GetType()))
 					{
-						continue;
-					}
-					Component copy = clone.AddComponent(c.GetType());
-					foreach (FieldInfo field in SerializedFields(c.GetType()))
-					{
-						object value = field.GetValue(c);
+						object value = field.GetValue(originals[i]);
 						if (value != null && !(value is Object) && (field.FieldType.IsValueType || value is string))
 						{
-							field.SetValue(copy, value);
+							field.SetValue(copies[i], value);
 						}
 					}
 				}

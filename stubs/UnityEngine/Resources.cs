@@ -139,6 +139,7 @@ namespace UnityEngine
 		static GameObject LoadPrefab(string file)
 		{
 			var prefab = new GameObject(Path.GetFileNameWithoutExtension(file), true) { m_placeholder = true };
+			var types = new List<Type>();
 			foreach (string line in File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l.Length > 0))
 			{
 				Type type = FindComponentType(line);
@@ -148,9 +149,10 @@ namespace UnityEngine
 				}
 				else
 				{
-					prefab.AddComponent(type);
+					types.Add(type);
 				}
 			}
+			prefab.AddComponents(types);
 			return prefab;
 		}
 
