@@ -36,6 +36,8 @@ namespace FrameworkOverlay {
 			m_bankService = GlobalDirector.Service<BankService>();
 
 			m_attributionEnabled = GameSettings.Instance().DeepLinkingEnabled;
+			// Rewards are checked once the claimed ones are loaded.
+			m_playerProgressionService.CallWhenConnected(() => ListenForRewards());
 		}
 
 		//---Public Interface---//

@@ -119,6 +119,10 @@ namespace FrameworkOverlay
             m_versionControlService = GlobalDirector.Service<VersionControlService>();
             m_messageService = GlobalDirector.Service<MessageService>();
             m_legalService = GlobalDirector.Service<LegalService>();
+            m_legalService.OnCompleteLegal += () =>
+            {
+                m_fsm.ExecuteAction(ConnectionFSM.Action.Continue);
+            };
             m_serverTimeService = GlobalDirector.Service<ServerTimeService>();
             // This is subscribed before the FSM exists so connection changes are tracked from the
             // start.
@@ -554,12 +558,6 @@ namespace FrameworkOverlay
 
         private void StartShowLegal()
         {
-            // This handler is attached each time ShowLegal starts, and its only effect is to
-            // advance the FSM.
-            m_legalService.OnCompleteLegal += () =>
-            {
-                m_fsm.ExecuteAction(ConnectionFSM.Action.Continue);
-            };
             m_legalService.BeginLegal();
         }
 

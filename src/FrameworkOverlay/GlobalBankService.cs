@@ -56,6 +56,8 @@ namespace FrameworkOverlay {
 					if (dictionary.ContainsKey(globalCurrency)) {
 						float conversionRate = (JsonWrapper.AsFloat(dictionary[globalCurrency]));
 						callback.SafeInvoke(conversionRate);
+					} else {
+						callback.SafeInvoke(0);
 					}
 				},
 				delegate {

@@ -1,5 +1,6 @@
-// Stand-in for the Google Mobile Ads (AdMob) SDK: no ad ever loads, so no loaded event is raised,
-// IsLoaded() is false and Show() of an interstitial or video does nothing. Banner Show/Hide print a line.
+// Stand-in for the Google Mobile Ads (AdMob) SDK: no ad loads, so no loaded event is raised,
+// IsLoaded() is false and Show() of an interstitial or video does nothing, unless a test makes
+// interstitials load (InterstitialAd.StandInLoaded). Banner Show/Hide print a line.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -99,11 +100,22 @@ namespace GoogleMobileAds.Api
 
 	public sealed class InterstitialAd
 	{
+		static InterstitialAd()
+		{
+			EngineLoop.AddResetHandler(() => StandInLoaded = false);
+		}
+
 		public InterstitialAd(string adUnitId)
 		{
 		}
 
-		/// <summary>Never raised: no interstitial loads, so none is shown.</summary>
+		/// <summary>
+		/// Stand-in only: when set, interstitials are loaded, and Show prints a line and closes the ad
+		/// on the next frame (unset after EngineLoop.Reset).
+		/// </summary>
+		public static bool StandInLoaded { get; set; }
+
+		/// <summary>Raised on the frame after Show, while StandInLoaded is set.</summary>
 		public event EventHandler<EventArgs> OnAdClosed;
 
 		public void LoadAd(AdRequest request)
@@ -112,11 +124,16 @@ namespace GoogleMobileAds.Api
 
 		public bool IsLoaded()
 		{
-			return false;
+			return StandInLoaded;
 		}
 
 		public void Show()
 		{
+			if (StandInLoaded)
+			{
+				Debug.Log("AdMob interstitial shown");
+				EngineLoop.Post(() => OnAdClosed?.Invoke(this, EventArgs.Empty));
+			}
 		}
 	}
 
