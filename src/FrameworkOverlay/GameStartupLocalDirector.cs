@@ -29,7 +29,7 @@ namespace FrameworkOverlay
 			m_localNotificationService = GlobalDirector.Service<LocalNotificationService>();
 
             var adService = GlobalDirector.Service<AdService>();
-            adService.ShowBanner();
+            adService?.ShowBanner();
             
             m_animator.PlayAnimation(k_animationIntro, () =>
             {

@@ -159,7 +159,7 @@ namespace FrameworkOverlay
                     RequestSave();
                     if (m_settingsService.m_disableAdsAfterPurchase)
                     {
-                        m_adService.DisableAds();
+                        m_adService?.DisableAds();
                     }
                 }
             };

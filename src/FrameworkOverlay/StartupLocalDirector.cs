@@ -146,7 +146,7 @@ public class StartupLocalDirector : LocalDirector
             // Ads are turned off for paying players only when the settings ask for it.
             if (m_settingsService.m_disableAdsAfterPurchase)
             {
-                UpdateAdsDisplay();
+                playerProgression.CallWhenConnected(UpdateAdsDisplay);
             }
         }        
     } // End of OnSettingsLoaded().

@@ -189,6 +189,12 @@ namespace PlayFab
 			set { PlayFabTitle.Offline = value; }
 		}
 
+		/// <summary>The next EngineLoop.Reset keeps the title's accounts and data, as the server outlives the game's next start.</summary>
+		public static void KeepTitleOnNextReset()
+		{
+			PlayFabTitle.KeepOnNextReset = true;
+		}
+
 		/// <summary>The number of accounts created since the last reset.</summary>
 		public static int AccountCount
 		{

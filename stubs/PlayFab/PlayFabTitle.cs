@@ -1,7 +1,7 @@
 // Stand-in only: the in-memory PlayFab title behind PlayFabClientAPI and PlayFabEntityAPI. Accounts by custom
 // ID with their four data stores, title data seeded from Resources "Server/TitleData", the two global bank cloud
 // scripts and entity files (copies under the temp folder). Calls answer on the next frame; EngineLoop.Reset
-// drops everything.
+// drops everything (but the title itself, when a test keeps it for the game's next start).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,6 +52,7 @@ namespace PlayFab
 		static Dictionary<string, string> s_titleData;
 		static Account s_current;
 		static bool s_offline;
+		static bool s_keepOnNextReset;
 		static string s_fileFolder;
 
 		static PlayFabTitle()
@@ -64,6 +65,11 @@ namespace PlayFab
 		{
 			get { return s_offline; }
 			set { s_offline = value; }
+		}
+
+		internal static bool KeepOnNextReset
+		{
+			set { s_keepOnNextReset = value; }
 		}
 
 		internal static bool IsLoggedIn
@@ -604,13 +610,18 @@ namespace PlayFab
 
 		static void Reset()
 		{
+			s_current = null;
+			s_offline = OfflineFromEnvironment();
+			if (s_keepOnNextReset)
+			{
+				s_keepOnNextReset = false;
+				return;
+			}
 			s_accountsByCustomId.Clear();
 			s_accountsById.Clear();
 			s_publisherData.Clear();
 			s_files.Clear();
 			s_titleData = null;
-			s_current = null;
-			s_offline = OfflineFromEnvironment();
 			DeleteFileFolder();
 		}
 	}
