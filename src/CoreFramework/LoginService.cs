@@ -39,6 +39,8 @@ namespace CoreFramework
 
 		FacebookService m_facebookService;
 
+		internal event Action OnLoggedIn;
+
 		public string m_gameID { get; private set; } = string.Empty;
 		public string m_playFabID { get; private set; } = string.Empty;
 
@@ -89,6 +91,7 @@ namespace CoreFramework
 			PlayFabClientAPI.LoginWithCustomID(request, (LoginResult result) =>
 			{
 				m_playFabID = result.PlayFabId;
+				OnLoggedIn.SafeInvoke();
 				callback.SafeInvoke(result.NewlyCreated ? LoginAccountResult.NewAccount : LoginAccountResult.ExistingAccount);
 			}, (PlayFabError error) =>
 			{

@@ -27,7 +27,6 @@ namespace CoreFramework
 		readonly HashSet<DataContainer> m_fetched = new HashSet<DataContainer>();
 
 		LoginService m_loginService;
-		string m_loggedInID;
 
 		public ServerDataService()
 		{
@@ -51,12 +50,13 @@ namespace CoreFramework
 		public override void OnCompleteInitialisation()
 		{
 			m_loginService = GlobalDirector.Service<LoginService>();
+			m_loginService.OnLoggedIn += OnLoggedIn;
 			this.RegisterCaching();
 		}
 
 		public override void ServiceUpdate()
 		{
-			if (CheckLogin())
+			if (PlayFabClientAPI.IsClientLoggedIn())
 			{
 				foreach (DataContainer container in Containers)
 				{
@@ -65,23 +65,14 @@ namespace CoreFramework
 			}
 		}
 
-		/// <summary>True when logged in; a new login reads every store from the server again.</summary>
-		bool CheckLogin()
+		/// <summary>Each login reads every store from the server again.</summary>
+		void OnLoggedIn()
 		{
-			if (!PlayFabClientAPI.IsClientLoggedIn())
+			m_fetched.Clear();
+			foreach (DataContainer container in Containers)
 			{
-				return false;
+				container.m_playerID = m_loginService.m_playFabID;
 			}
-			if (m_loggedInID != m_loginService.m_playFabID)
-			{
-				m_loggedInID = m_loginService.m_playFabID;
-				m_fetched.Clear();
-				foreach (DataContainer container in Containers)
-				{
-					container.m_playerID = m_loggedInID;
-				}
-			}
-			return true;
 		}
 
 		public void SetTitleCacheDirty()
@@ -171,7 +162,6 @@ namespace CoreFramework
 				container.Clear();
 			}
 			m_fetched.Clear();
-			m_loggedInID = null;
 			this.Save();
 		}
 
@@ -181,7 +171,7 @@ namespace CoreFramework
 		/// </summary>
 		void Retrieve(DataContainer container, Action<Dictionary<string, object>> onSuccess, Action onError)
 		{
-			if (!CheckLogin() || m_fetched.Contains(container) || container.m_serverUpdates.Count > 0 || container.m_pendingUpdates.Count > 0)
+			if (!PlayFabClientAPI.IsClientLoggedIn() || m_fetched.Contains(container) || container.m_serverUpdates.Count > 0 || container.m_pendingUpdates.Count > 0)
 			{
 				GlobalDirector.WaitForFrame(() => onSuccess.SafeInvoke(container.m_cachedData));
 				return;
