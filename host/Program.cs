@@ -101,13 +101,17 @@ namespace Host
 			return true;
 		}
 
-		/// <summary>What tapping a button does: the public method on the active component of that type (the newest one).</summary>
+		/// <summary>
+		/// What tapping a button does: the public method on the active component of that type (the
+		/// newest one), or on the one of that object name when the target reads "Name/Type.Method".
+		/// </summary>
 		public static void Press(string target, params string[] args)
 		{
-			int dot = target.LastIndexOf('.');
-			string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
+			int dot = target.LastIndexOf('.'), slash = target.IndexOf('/');
+			string typeName = target.Substring(slash + 1, dot - slash - 1), methodName = target.Substring(dot + 1);
+			string objectName = slash < 0 ? null : target.Substring(0, slash);
 			Component component = UnityEngine.Object.FindObjectsOfType<Component>().LastOrDefault(c => c.GetType().Name == typeName
-				&& (!(c is Behaviour behaviour) || behaviour.isActiveAndEnabled))
+				&& (!(c is Behaviour behaviour) || behaviour.isActiveAndEnabled) && (objectName == null || c.name == objectName))
 				?? throw new InvalidOperationException("No active " + typeName);
 			MethodInfo method = component.GetType().GetMethods().FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length >= args.Length)
 				?? throw new MissingMethodException(typeName, methodName);

@@ -89,7 +89,7 @@ namespace War
             int levelCount = m_levelLoader.GetAllIDs().Count;
 
             List<int> ids = new List<int>();
-            for(int i = 0; i < 12; i += 1)
+            for(int i = 0; i < levelCount; i += 1)
             {
                 ids.Add(i);
             }

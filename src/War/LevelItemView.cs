@@ -56,7 +56,7 @@ namespace War
         #region State
         public void SetState(LevelState levelState)
         {
-            m_stateComponent.SetState(levelState.ToString());
+            m_stateComponent.SetState(levelState.ToString().ToLower());
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace War
         private RewardsView m_rewardsView;
 
         [SerializeField]
-        private string m_rewardTag = "card";
+        private string m_rewardTag = "Card";
 
         [SerializeField]
         private List<InventoryItem> m_rewards = new List<InventoryItem>();

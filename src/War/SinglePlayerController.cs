@@ -446,6 +446,7 @@ namespace War
 
 						m_singlePlayerView.OnCardSelected += OnCardSelected;
 						m_singlePlayerView.OnScreenTapped += OnBypassSaving;
+						m_singlePlayerView.EnableScreenTap();
 
 						m_powerupUndo.ShowPowerup();
 
