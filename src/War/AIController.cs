@@ -187,9 +187,9 @@ namespace War
 					m_cardsHand.Remove(cardID);
 				}
 				m_multiPlayerPeer.TriggerAIPlacedCard(cardID, cardIndex, wellPlaced);
-				float timeToEnd = Random.Range(k_minTimeToEndTurn, k_maxTimeToEndTurn);
-				// The turn ends 6 to 9 seconds after the card is shown, and the FSM goes back to
-				// Waiting for the next turn.
+				// The player's turn starts as soon as a right card is shown, so only a wrong card
+				// stays 6 to 9 seconds before the turn ends and the FSM goes back to Waiting.
+				float timeToEnd = wellPlaced ? 0f : Random.Range(k_minTimeToEndTurn, k_maxTimeToEndTurn);
 				m_coroutine = GlobalDirector.WaitFor(timeToEnd, () => {
 					m_multiPlayerPeer.TriggerAIEndTurn();
 					m_fsm.ExecuteAction(AIControllerFSM.Action.Wait);

@@ -193,6 +193,7 @@ namespace War
         private void OnCancelled ()
         {
             m_audioService.PlaySFX(AudioIdentifiers.k_buttonPressed);
+            m_photonConnection.CancelConnection();
             m_fsm.ExecuteAction(LobbyControllerFSM.Action.Idle);
         }
 

@@ -122,7 +122,7 @@ namespace War
         /// </summary>
         public void RemovePlacedCardImmediate(CardController cardController)
         {
-            m_placedCardsView.RemovePlacedCardImmediate(cardController.m_cardView);
+            m_placedCardsView.RemovePlacedCardImmediate(cardController.m_cardView, false);
             m_placedCards.Remove(cardController);
         }
 

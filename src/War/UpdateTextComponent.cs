@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace War
 {
-    /// <summary>A text that animates while shown: one to three dots follow it, a dot every k_dotInterval.</summary>
+    /// <summary>A text that animates while active: one to three dots follow it, a dot every k_dotInterval.</summary>
     public sealed class UpdateTextComponent : MonoBehaviour
     {
         private const float k_dotInterval = 0.5f;
@@ -22,9 +22,10 @@ namespace War
             m_text.SafeText(text);
         }
 
+        /// <summary>Starts or stops the dots; the text stays as it was last set.</summary>
         public void SetActive(bool active)
         {
-            gameObject.SetActive(active);
+            enabled = active;
         }
 
         private void Update()
