@@ -89,11 +89,6 @@ namespace CoreFramework
 			m_handlers[messageType] = handlerType;
 		}
 
-		internal void AddMessage(UserMessage message)
-		{
-			m_messages.Add(message);
-		}
-
 		public bool HasNews()
 		{
 			return m_messages.Count > 0;

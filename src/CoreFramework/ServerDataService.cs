@@ -42,9 +42,15 @@ namespace CoreFramework
 			}
 		}
 
+		/// <summary>Each store with the name its cache is saved under.</summary>
+		(string, DataContainer)[] Stores
+		{
+			get { return new[] { ("User", m_userData), ("Global", m_globalData), ("Title", m_titleData), ("Publisher", m_publisherData) }; }
+		}
+
 		IEnumerable<DataContainer> Containers
 		{
-			get { return new[] { m_userData, m_globalData, m_titleData, m_publisherData }; }
+			get { return Stores.Select(store => store.Item2); }
 		}
 
 		public override void OnCompleteInitialisation()
@@ -215,7 +221,7 @@ namespace CoreFramework
 		public object Serialize()
 		{
 			var data = new JsonDictionary();
-			foreach (var store in new[] { ("User", m_userData), ("Global", m_globalData), ("Title", m_titleData), ("Publisher", m_publisherData) })
+			foreach (var store in Stores)
 			{
 				data[store.Item1] = new JsonDictionary { { k_keyCached, store.Item2.m_cachedData }, { k_keyUpdates, store.Item2.m_serverUpdates } };
 			}
@@ -225,7 +231,7 @@ namespace CoreFramework
 		public void Deserialize(object data)
 		{
 			Dictionary<string, object> dictionary = JsonWrapper.AsDictionary(data, true);
-			foreach (var store in new[] { ("User", m_userData), ("Global", m_globalData), ("Title", m_titleData), ("Publisher", m_publisherData) })
+			foreach (var store in Stores)
 			{
 				if (m_fetched.Contains(store.Item2))
 				{
