@@ -249,7 +249,6 @@ namespace Tests
 			Assert.False(Service<AdService>().AreAdsReady());
 
 			// Ads stay off on the player's next start.
-			PlayFabStandIn.KeepTitleOnNextReset();
 			Restart();
 			RunUntil(() => ActiveScene == "MainMenu");
 			Assert.False(Service<AdService>().AreAdsReady());
@@ -320,7 +319,6 @@ namespace Tests
 			PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "LocalBank", "{\"credits\":75,\"Undo\":4}" } } }, r => { }, e => { });
 			PlayFabClientAPI.ExecuteCloudScript(new ExecuteCloudScriptRequest { FunctionName = "alterGlobalCurrency", FunctionParameter = new JsonDictionary { { "currencyID", "AP" }, { "amount", 5 } } }, r => { }, e => { });
 			Run(0.1f);
-			PlayFabStandIn.KeepTitleOnNextReset();
 			Restart();
 			RunUntil(() => ActiveScene == "MainMenu");
 			Run(1f);

@@ -52,7 +52,7 @@ namespace Tests
 
 			Assert.False(Service<ConnectionService>().m_isOnline);
 			Assert.Equal(150, Service<BankService>().GetBalance("credits"));
-			Assert.Equal(0, PlayFabStandIn.AccountCount);
+			Assert.Equal(1, PlayFabStandIn.AccountCount);
 		}
 
 		[Fact]

@@ -1,4 +1,4 @@
-// Stands in for the PlayFab SDK with an in-memory title: one per process, no network. Every call answers
+// Stands in for the PlayFab SDK with a title kept in the device's data folder: no network. Every call answers
 // through its callbacks on a later frame; offline (WAR_OFFLINE=1 or PlayFabStandIn.Offline) every call fails
 // with ConnectionError. The title itself is in PlayFabTitle.cs; PlayFabStandIn is the tests' handle on it.
 using System;
@@ -76,6 +76,7 @@ namespace PlayFab
 					throw PlayFabTitle.Fail(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
 				}
 				PlayFabTitle.Current.m_displayName = displayName;
+				PlayFabTitle.Save();
 				return new UpdateUserTitleDisplayNameResult { DisplayName = displayName };
 			}, onSuccess, onError);
 		}
@@ -158,6 +159,7 @@ namespace PlayFab
 					throw PlayFabTitle.Fail(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
 				}
 				PlayFabTitle.Merge(store(PlayFabTitle.Current), changes);
+				PlayFabTitle.Save();
 				return new UpdateUserDataResult();
 			}, onSuccess, onError);
 		}
@@ -179,7 +181,7 @@ namespace PlayFab
 		}
 	}
 
-	/// <summary>Stand-in only: what tests see of and set in the in-memory title.</summary>
+	/// <summary>Stand-in only: what tests see of and set in the title.</summary>
 	public static class PlayFabStandIn
 	{
 		/// <summary>When set, every call fails with ConnectionError. Starts as WAR_OFFLINE=1 says, and goes back to that on reset.</summary>
@@ -189,13 +191,7 @@ namespace PlayFab
 			set { PlayFabTitle.Offline = value; }
 		}
 
-		/// <summary>The next EngineLoop.Reset keeps the title's accounts and data, as the server outlives the game's next start.</summary>
-		public static void KeepTitleOnNextReset()
-		{
-			PlayFabTitle.KeepOnNextReset = true;
-		}
-
-		/// <summary>The number of accounts created since the last reset.</summary>
+		/// <summary>The number of accounts on the server of the current data folder.</summary>
 		public static int AccountCount
 		{
 			get { return PlayFabTitle.AccountCount; }

@@ -1,15 +1,18 @@
-// Stand-in only: the in-memory PlayFab title behind PlayFabClientAPI and PlayFabEntityAPI. Accounts by custom
-// ID with their four data stores, title data seeded from Resources "Server/TitleData", the two global bank cloud
-// scripts and entity files (copies under the temp folder). Calls answer on the next frame; EngineLoop.Reset
-// drops everything (but the title itself, when a test keeps it for the game's next start).
+// Stand-in only: the PlayFab title behind PlayFabClientAPI and PlayFabEntityAPI. Accounts by custom ID with their
+// four data stores, title data seeded from Resources "Server/TitleData", the two global bank cloud scripts and
+// entity files. Like a real server it outlives a start: it is read at its first call from k_fileName in the
+// device's data folder (entity files beside it) and written there at each change. Calls answer on the next
+// frame; EngineLoop.Reset forgets what was read, so a new data folder is a new, empty server.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Linq;
 using PlayFab.ClientModels;
 using PlayFab.EntityModels;
 
@@ -19,14 +22,31 @@ namespace PlayFab
 	{
 		internal sealed class Account
 		{
-			internal string m_customId;
-			internal string m_playFabId;
-			internal string m_entityId;
-			internal string m_displayName;
-			internal readonly Dictionary<string, string> m_userData = new Dictionary<string, string>();
-			internal readonly Dictionary<string, string> m_readOnlyData = new Dictionary<string, string>();
-			internal readonly Dictionary<string, string> m_publisherData = new Dictionary<string, string>();
-			internal readonly Dictionary<string, string> m_publisherReadOnlyData = new Dictionary<string, string>();
+			public string m_customId;
+			public string m_playFabId;
+			public string m_entityId;
+			public string m_displayName;
+			public Dictionary<string, string> m_userData = new Dictionary<string, string>();
+			public Dictionary<string, string> m_readOnlyData = new Dictionary<string, string>();
+			public Dictionary<string, string> m_publisherData = new Dictionary<string, string>();
+			public Dictionary<string, string> m_publisherReadOnlyData = new Dictionary<string, string>();
+		}
+
+		/// <summary>What the title holds, as its file keeps it (field names without their m_).</summary>
+		sealed class Saved
+		{
+			public Dictionary<string, Account> m_accountsByCustomId = new Dictionary<string, Account>();
+			public Dictionary<string, string> m_titleData;
+			public Dictionary<string, string> m_publisherData = new Dictionary<string, string>();
+			public Dictionary<string, Dictionary<string, GetFileMetadata>> m_files = new Dictionary<string, Dictionary<string, GetFileMetadata>>();
+		}
+
+		sealed class FieldNames : JsonNamingPolicy
+		{
+			public override string ConvertName(string name)
+			{
+				return JsonNamingPolicy.CamelCase.ConvertName(name.StartsWith("m_") ? name.Substring(2) : name);
+			}
 		}
 
 		/// <summary>Thrown inside a call's handler to answer through onError.</summary>
@@ -43,17 +63,15 @@ namespace PlayFab
 		const string k_noConnection = "Cannot connect to destination host";
 		const string k_titleDataAsset = "Server/TitleData";
 		const string k_keyGlobalBank = "GlobalBank";
+		const string k_fileName = "playfab-title.json";
+		const string k_filesFolder = "playfab-files";
+		static readonly JsonSerializerOptions k_fileOptions = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true, PropertyNamingPolicy = new FieldNames(), Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 		static readonly DateTime k_startTime = new DateTime(2018, 6, 1, 0, 0, 0, DateTimeKind.Utc);
 
-		static readonly Dictionary<string, Account> s_accountsByCustomId = new Dictionary<string, Account>();
-		static readonly Dictionary<string, Account> s_accountsById = new Dictionary<string, Account>();
-		static readonly Dictionary<string, string> s_publisherData = new Dictionary<string, string>();
-		static readonly Dictionary<string, Dictionary<string, GetFileMetadata>> s_files = new Dictionary<string, Dictionary<string, GetFileMetadata>>();
-		static Dictionary<string, string> s_titleData;
+		static Saved s_saved;
+		static string s_loadedFrom;
 		static Account s_current;
 		static bool s_offline;
-		static bool s_keepOnNextReset;
-		static string s_fileFolder;
 
 		static PlayFabTitle()
 		{
@@ -65,11 +83,6 @@ namespace PlayFab
 		{
 			get { return s_offline; }
 			set { s_offline = value; }
-		}
-
-		internal static bool KeepOnNextReset
-		{
-			set { s_keepOnNextReset = value; }
 		}
 
 		internal static bool IsLoggedIn
@@ -84,7 +97,7 @@ namespace PlayFab
 
 		internal static int AccountCount
 		{
-			get { return s_accountsById.Count; }
+			get { return Title.m_accountsByCustomId.Count; }
 		}
 
 		internal static DateTime ServerTime
@@ -96,17 +109,43 @@ namespace PlayFab
 		{
 			get
 			{
-				if (s_titleData == null)
+				if (Title.m_titleData == null)
 				{
-					s_titleData = SeedTitleData();
+					Title.m_titleData = SeedTitleData();
 				}
-				return s_titleData;
+				return Title.m_titleData;
 			}
 		}
 
 		internal static Dictionary<string, string> PublisherData
 		{
-			get { return s_publisherData; }
+			get { return Title.m_publisherData; }
+		}
+
+		/// <summary>The title of the current data folder, read from its file the first time.</summary>
+		static Saved Title
+		{
+			get
+			{
+				string file = Path.Combine(UnityEngine.Application.persistentDataPath, k_fileName);
+				if (s_saved == null || s_loadedFrom != file)
+				{
+					s_saved = File.Exists(file) ? JsonSerializer.Deserialize<Saved>(File.ReadAllText(file), k_fileOptions) : new Saved();
+					s_loadedFrom = file;
+				}
+				return s_saved;
+			}
+		}
+
+		/// <summary>Writes the title to its file, after a change.</summary>
+		internal static void Save()
+		{
+			File.WriteAllText(Path.Combine(UnityEngine.Application.persistentDataPath, k_fileName), JsonSerializer.Serialize(Title, k_fileOptions));
+		}
+
+		static Account FindById(string playFabId)
+		{
+			return Title.m_accountsByCustomId.Values.FirstOrDefault(a => a.m_playFabId == playFabId);
 		}
 
 		#region Calls
@@ -184,7 +223,7 @@ namespace PlayFab
 				throw Fail(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
 			}
 			bool created = false;
-			if (!s_accountsByCustomId.TryGetValue(customId, out Account account))
+			if (!Title.m_accountsByCustomId.TryGetValue(customId, out Account account))
 			{
 				if (!create)
 				{
@@ -196,9 +235,9 @@ namespace PlayFab
 					m_playFabId = NewId("account:" + customId),
 					m_entityId = NewId("title_player_account:" + customId)
 				};
-				s_accountsByCustomId[customId] = account;
-				s_accountsById[account.m_playFabId] = account;
+				Title.m_accountsByCustomId[customId] = account;
 				created = true;
+				Save();
 			}
 			s_current = account;
 			return new LoginResult
@@ -219,7 +258,7 @@ namespace PlayFab
 			{
 				byte[] hash = MD5.HashData(Encoding.UTF8.GetBytes(attempt == 0 ? seed : seed + "#" + attempt));
 				string id = Convert.ToHexString(hash, 0, 8);
-				if (!s_accountsById.ContainsKey(id))
+				if (FindById(id) == null)
 				{
 					return id;
 				}
@@ -262,7 +301,8 @@ namespace PlayFab
 
 		internal static string Lookup(string playFabId, Func<Account, Dictionary<string, string>> store, string key)
 		{
-			if (playFabId == null || key == null || !s_accountsById.TryGetValue(playFabId, out Account account))
+			Account account = playFabId == null || key == null ? null : FindById(playFabId);
+			if (account == null)
 			{
 				return null;
 			}
@@ -276,6 +316,7 @@ namespace PlayFab
 				throw new ArgumentNullException(nameof(key));
 			}
 			Merge(TitleData, new Dictionary<string, string> { { key, value } });
+			Save();
 		}
 
 		/// <summary>The title data from Resources: a JSON object whose string values are kept and other values stored as JSON text.</summary>
@@ -438,6 +479,7 @@ namespace PlayFab
 			}
 			bank[currencyID] = next;
 			store[k_keyGlobalBank] = bank.ToJsonString();
+			Save();
 			return true;
 		}
 
@@ -519,7 +561,7 @@ namespace PlayFab
 		internal static Dictionary<string, GetFileMetadata> GetFiles(string entityId)
 		{
 			var metadata = new Dictionary<string, GetFileMetadata>();
-			if (s_files.TryGetValue(entityId, out Dictionary<string, GetFileMetadata> files))
+			if (Title.m_files.TryGetValue(entityId, out Dictionary<string, GetFileMetadata> files))
 			{
 				foreach (KeyValuePair<string, GetFileMetadata> pair in files)
 				{
@@ -530,27 +572,19 @@ namespace PlayFab
 			return metadata;
 		}
 
-		/// <summary>Writes a copy of the contents under the temp folder and records its file:// URL and quoted MD5.</summary>
+		/// <summary>Writes a copy of the contents beside the title's file and records its file:// URL and quoted MD5.</summary>
 		internal static void SetEntityFile(string entityId, string fileName, string contents)
 		{
-			if (string.IsNullOrEmpty(entityId))
-			{
-				throw new ArgumentException("An entity ID is needed", nameof(entityId));
-			}
-			if (string.IsNullOrEmpty(fileName))
-			{
-				throw new ArgumentException("A file name is needed", nameof(fileName));
-			}
 			byte[] bytes = new UTF8Encoding(false).GetBytes(contents ?? string.Empty);
-			string folder = Path.Combine(FileFolder, SafeName(entityId));
+			string folder = Path.Combine(UnityEngine.Application.persistentDataPath, k_filesFolder, entityId);
 			Directory.CreateDirectory(folder);
-			string path = Path.Combine(folder, SafeName(fileName));
+			string path = Path.Combine(folder, fileName);
 			File.WriteAllBytes(path, bytes);
 
-			if (!s_files.TryGetValue(entityId, out Dictionary<string, GetFileMetadata> files))
+			if (!Title.m_files.TryGetValue(entityId, out Dictionary<string, GetFileMetadata> files))
 			{
 				files = new Dictionary<string, GetFileMetadata>();
-				s_files[entityId] = files;
+				Title.m_files[entityId] = files;
 			}
 			files[fileName] = new GetFileMetadata
 			{
@@ -559,46 +593,7 @@ namespace PlayFab
 				Checksum = "\"" + Convert.ToHexStringLower(MD5.HashData(bytes)) + "\"",
 				Size = bytes.Length
 			};
-		}
-
-		static string FileFolder
-		{
-			get
-			{
-				if (s_fileFolder == null)
-				{
-					s_fileFolder = Path.Combine(Path.GetTempPath(), "war-playfab-" + Environment.ProcessId);
-					AppDomain.CurrentDomain.ProcessExit += (sender, e) => DeleteFileFolder();
-				}
-				return s_fileFolder;
-			}
-		}
-
-		static string SafeName(string name)
-		{
-			var safe = new StringBuilder(name.Length);
-			char[] invalid = Path.GetInvalidFileNameChars();
-			foreach (char c in name)
-			{
-				safe.Append(Array.IndexOf(invalid, c) >= 0 || c == '/' || c == '\\' ? '_' : c);
-			}
-			string result = safe.ToString();
-			return result == "." || result == ".." ? "_" + result : result;
-		}
-
-		static void DeleteFileFolder()
-		{
-			try
-			{
-				if (s_fileFolder != null && Directory.Exists(s_fileFolder))
-				{
-					Directory.Delete(s_fileFolder, true);
-				}
-			}
-			catch (Exception)
-			{
-				// A copy still open elsewhere stays until the next reset or the end of the process.
-			}
+			Save();
 		}
 
 		#endregion
@@ -612,17 +607,8 @@ namespace PlayFab
 		{
 			s_current = null;
 			s_offline = OfflineFromEnvironment();
-			if (s_keepOnNextReset)
-			{
-				s_keepOnNextReset = false;
-				return;
-			}
-			s_accountsByCustomId.Clear();
-			s_accountsById.Clear();
-			s_publisherData.Clear();
-			s_files.Clear();
-			s_titleData = null;
-			DeleteFileFolder();
+			s_saved = null;
+			s_loadedFrom = null;
 		}
 	}
 }
