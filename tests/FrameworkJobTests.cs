@@ -301,7 +301,7 @@ namespace Tests
 			ads.ShowInterstitial(() => closed++);
 
 			UnityPurchasing.PayNextPurchase();
-			Service<IAPService>().BuyProductID("credits_500", status => { });
+			Service<IAPService>().BuyProductID("no_ads", status => { });
 			Run(1f);
 			Assert.Contains("AdMob banner war-banner hidden", m_log.SkipWhile(line => line != "AdMob banner war-banner shown"));
 			Assert.False(ads.AreAdsReady());

@@ -99,15 +99,15 @@ namespace Tests
 			store.OnPurchaseMade += () => purchases++;
 			var statuses = new List<PurchaseStatus>();
 
-			store.BuyProductID("credits_500", statuses.Add);
+			store.BuyProductID("no_ads", statuses.Add);
 			Run(0.1f);
 			UnityPurchasing.PayNextPurchase();
-			store.BuyProductID("credits_500", statuses.Add);
+			store.BuyProductID("no_ads", statuses.Add);
 			Run(0.1f);
 
 			Assert.Equal(new[] { PurchaseStatus.Failed, PurchaseStatus.Complete }, statuses);
 			Assert.Equal(1, purchases);
-			Assert.Equal("500 credits", store.GetProducts()[0].m_localisedTitle);
+			Assert.Equal("No ads", store.GetProducts()[0].m_localisedTitle);
 		}
 	}
 }

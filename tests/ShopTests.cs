@@ -44,7 +44,7 @@ namespace Tests
 			Assert.Equal(new[] { "BoosterTier1", "BoosterTier2" }, Section<BoosterView>("m_boostersHolder").Select(v => v.name));
 			Assert.Equal(new[] { "Undo" }, Section<PurchasableView>("m_powerupsHolder").Select(v => v.name));
 			Assert.Equal(new[] { "Default", "Camo", "Gold", "Navy" }, Section<CoverView>("m_coversHolder").Select(v => v.name));
-			Assert.Equal(new[] { "credits_500", "no_ads" }, Section<IAPView>("m_iapHolder").Select(v => v.name));
+			Assert.Equal(new[] { "no_ads" }, Section<IAPView>("m_iapHolder").Select(v => v.name));
 			Assert.Contains("Recruit Pack", Texts());
 			Assert.Contains("$2.99", Texts());
 
@@ -185,7 +185,7 @@ namespace Tests
 
 				// A payer's purchase goes through with no ads to turn off.
 				UnityPurchasing.PayNextPurchase();
-				Section<IAPView>("m_iapHolder")[1].OnTapped();
+				Section<IAPView>("m_iapHolder")[0].OnTapped();
 				Run(1f);
 				Assert.Contains("Thank you for your purchase!", Texts());
 			}
@@ -231,8 +231,8 @@ namespace Tests
 		public void StoreProductUnpaidGrantsNothingAndAPaidOneIsSavedAndTurnsAdsOff()
 		{
 			OpenShop();
-			IAPView credits = Section<IAPView>("m_iapHolder")[0];
-			credits.OnTapped();
+			IAPView noAds = Section<IAPView>("m_iapHolder")[0];
+			noAds.OnTapped();
 			Run(0.5f);
 			Assert.Contains("The purchase did not go through. You have not been charged.", Texts());
 			Press("PopupView.OnConfirmPressed");
@@ -241,7 +241,7 @@ namespace Tests
 			Assert.True(Service<AdService>().AreAdsReady());
 
 			UnityPurchasing.PayNextPurchase();
-			credits.OnTapped();
+			noAds.OnTapped();
 			Run(1f);
 			Assert.Contains("Thank you for your purchase!", Texts());
 			Assert.True(Service<GameProgressService>().PurchaseMade);
@@ -291,10 +291,10 @@ namespace Tests
 		public void StoreTakesOnePurchaseAtATimeAndTheOtherIsNotCharged()
 		{
 			OpenShop();
-			List<IAPView> products = Section<IAPView>("m_iapHolder");
+			IAPView noAds = Section<IAPView>("m_iapHolder")[0];
 			UnityPurchasing.PayNextPurchase();
-			products[1].OnTapped();
-			products[0].OnTapped();
+			noAds.OnTapped();
+			noAds.OnTapped();
 			Assert.Contains("The purchase did not go through. You have not been charged.", Texts());
 			Press("PopupView.OnConfirmPressed");
 			Run(0.5f);

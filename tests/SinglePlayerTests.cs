@@ -318,18 +318,25 @@ namespace Tests
 			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => loaded.Add(scene.name);
 			SceneManager.sceneLoaded += onLoaded;
 			List<CardData> cards = ((CardDataLoader)Service<MetadataService>().GetLoader<CardData>()).GetSortedCards();
-			cards.Take(6).ToList().ForEach(card => Service<CardInventoryService>().SetCardUnlocked(card.m_id));
+			cards.Take(8).ToList().ForEach(card => Service<CardInventoryService>().SetCardUnlocked(card.m_id));
 			Service<SceneService>().SwitchToScene("MainMenu");
 			Run(2f);
 
-			// Six cards open the mode, but a practice level needs nine: back to the menu.
+			// Eight cards keep the mode locked; a practice level that still cannot be made goes back to the menu.
 			Press("MainMenuView.OnPracticePressed");
+			Assert.Contains("You need at least 9 cards for this mode.", Texts());
+			Press("PopupView.OnConfirmPressed");
+			SinglePlayerLocalDirector.s_exitSceneID = "MainMenu";
+			SinglePlayerLocalDirector.s_random = true;
+			Service<SceneService>().SwitchToScene("Level_SP");
 			Run(2f);
 			SceneManager.sceneLoaded -= onLoaded;
 			Assert.Equal(new[] { "MainMenu", "Level_SP", "MainMenu" }, loaded);
 			Assert.Equal("MainMenu", ActiveScene);
 
-			cards.Skip(6).Take(3).ToList().ForEach(card => Service<CardInventoryService>().SetCardUnlocked(card.m_id));
+			cards.Skip(8).Take(1).ToList().ForEach(card => Service<CardInventoryService>().SetCardUnlocked(card.m_id));
+			Service<SceneService>().SwitchToScene("MainMenu");
+			Run(2f);
 			Press("MainMenuView.OnPracticePressed");
 			RunUntil(() => ActiveScene == "Level_SP");
 			Run(4f);

@@ -84,7 +84,7 @@ namespace Tests
 			Assert.True(IsShown("shopNotification"));
 
 			Press("MainMenuView.OnPracticePressed");
-			Assert.Contains("You need at least 6 cards for this mode.", Texts());
+			Assert.Contains("You need at least 9 cards for this mode.", Texts());
 			Press("PopupView.OnConfirmPressed");
 			Press("MainMenuView.OnMultiPlayerLevelPressed");
 			Assert.Contains("You need at least 9 cards for this mode.", Texts());
@@ -98,7 +98,7 @@ namespace Tests
 			Service<GameProgressService>().SetTutorialCompleted();
 			Service<SceneService>().SwitchToScene("MainMenu");
 			Run(2f);
-			Assert.False(IsShown("practiceLocked"));
+			Assert.True(IsShown("practiceLocked"));
 			Assert.True(IsShown("multiplayerLocked"));
 			Assert.True(IsShown("shopHolder"));
 			Assert.True(IsShown("galleryNotification"));

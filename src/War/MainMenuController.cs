@@ -29,7 +29,7 @@ namespace War
 			}
 		}
 
-		const int k_practiceModeMinCards = 6;
+		const int k_practiceModeMinCards = 9;
 		const int k_multiplayerModeMinCards = 9;
 
 		FSM<MainMenuControllerFSM> m_fsm;
@@ -243,8 +243,8 @@ namespace War
 		}
 
 		/// <summary>
-		/// The shop and gallery show only after the tutorial. Practice needs 6 unlocked cards and
-		/// multiplayer needs 9.
+		/// The shop and gallery show only after the tutorial. Practice needs 9 unlocked cards (three
+		/// pools of 3 for its level) and multiplayer needs 9.
 		/// </summary>
 		void CheckModesEnabled()
 		{
