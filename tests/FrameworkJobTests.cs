@@ -198,11 +198,12 @@ namespace Tests
 			Assert.Equal(202, Service<BankService>().GetBalance("credits"));
 			Press("PopupView.OnConfirmPressed");
 
-			// A tap on a trophy opens its detail page.
+			// A tap on a trophy opens its detail page: title, points, progress.
 			groups[0].OnAchievementTapped(1);
 			Run(0.5f);
 			Assert.True(IsShown("AchievementDetailPage"));
 			Assert.False(IsShown("AchievementsPage"));
+			Assert.Equal(new[] { "Flawless", "20", "0%" }, new[] { "m_titleText", "m_pointsText", "m_progressText" }.Select(text => Field<TMPro.TMP_Text>(Find<AchievementDetailPageView>(), text).text));
 		}
 
 		[Fact]

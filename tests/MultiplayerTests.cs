@@ -3,6 +3,7 @@ using System.Linq;
 using CoreFramework;
 using FrameworkOverlay;
 using GameAnalyticsSDK;
+using PlayFab;
 using UnityEngine;
 using War;
 using Xunit;
@@ -345,6 +346,29 @@ namespace Tests
 			// Idle again: a random search starts.
 			Press("LobbyView.OnRandomPressed");
 			Assert.True(IsShown("searchObject"));
+		}
+
+		[Fact]
+		public void ChallengingAFriendOnTheFriendsPageMakesTheirRoomAndTheirJoiningStartsTheMatch()
+		{
+			EnterLobby();
+			string me = Service<LoginService>().m_playFabID;
+			PlayFabStandIn.AddFriend(me, "F1", "Rival");
+			Press("LobbyView.OnFriendsPressed");
+			RunUntil(() => Find<PopupYesNoView>() != null, 2f);
+			Press("PopupYesNoView.OnConfirmPressed");
+			RunUntil(() => ActiveScene == "FrameworkOverlay");
+			Run(1f);
+			Assert.Contains("Rival", Texts());
+
+			Press("FriendsPageView.OnFriendTapped", "0");
+			RunUntil(() => ActiveScene == "MP_Lobby");
+			Run(1f);
+			Assert.Contains(Texts(), t => t.StartsWith("Waiting for Rival"));
+			Assert.Equal(me + "vsF1", PhotonNetwork.room.Name);
+			PhotonStandIn.AddRemotePlayer("Rival");
+			RunUntil(() => Texts().Contains("Rival joined!"));
+			RunUntil(() => ActiveScene == "Level_MP");
 		}
 
 		[Fact]

@@ -141,6 +141,14 @@ namespace CoreFramework
 			return m_opponentProfile;
 		}
 
+		/// <summary>Challenges the friend: the lobby then looks for their room, or makes one for them.</summary>
+		public void ChallengeFriend(string friendID, ProfileData profile)
+		{
+			m_friendChallengeID = friendID;
+			m_opponentProfile = profile;
+			OnFriendChallenged.SafeInvoke(friendID);
+		}
+
 		public void ResetFriendChallenge()
 		{
 			m_friendChallengeID = null;

@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PlayFab;
+using PlayFab.ClientModels;
 using UnityEngine;
 
 namespace CoreFramework
@@ -31,8 +36,17 @@ namespace CoreFramework
 	{
 	}
 
+	/// <summary>The player's friends on the server.</summary>
 	public class FriendsService : Service
 	{
+		/// <summary>Each friend's profile by PlayFab ID; none when the server cannot be reached.</summary>
+		public void RetrieveFriends(Action<Dictionary<string, ProfileData>> callback)
+		{
+			PlayFabClientAPI.GetFriendsList(new GetFriendsListRequest(), result =>
+			{
+				callback.SafeInvoke(result.Friends.ToDictionary(friend => friend.FriendPlayFabId, friend => new ProfileData { m_displayName = friend.TitleDisplayName }));
+			}, error => callback.SafeInvoke(new Dictionary<string, ProfileData>()));
+		}
 	}
 
 	/// <summary>

@@ -192,7 +192,31 @@ public sealed class GameDetailPageController : PageController
 
 public sealed class FriendsPageController : PageController
 {
-    public FriendsPageController(LocalDirector localDirector, PageView pageView) : base(localDirector, pageView) { }
+    readonly FriendsPageView m_friendsPageView;
+    Dictionary<string, ProfileData> m_friends = new Dictionary<string, ProfileData>();
+
+    public FriendsPageController(LocalDirector localDirector, PageView pageView) : base(localDirector, pageView)
+    {
+        m_friendsPageView = pageView as FriendsPageView;
+        m_friendsPageView.OnFriendPressed += OnFriendSelected;
+    }
+
+    protected override void RefreshInternal(Action callback)
+    {
+        GlobalDirector.Service<FriendsService>().RetrieveFriends(friends =>
+        {
+            m_friends = friends;
+            m_friendsPageView.RefreshFriends(friends);
+            callback.SafeInvoke();
+        });
+    }
+
+    // The overlay closes on the challenge, and the lobby under it searches for the friend's room.
+    void OnFriendSelected(string friendID)
+    {
+        GlobalDirector.Service<MultiplayerService>().ChallengeFriend(friendID, m_friends[friendID]);
+        m_overlayDirector.OnExitOverlay();
+    }
 }
 
 public sealed class FriendProfilePageController : PageController
@@ -202,7 +226,19 @@ public sealed class FriendProfilePageController : PageController
 
 public sealed class AchievementDetailPageController : PageController
 {
-    public AchievementDetailPageController(LocalDirector localDirector, PageView pageView) : base(localDirector, pageView) { }
+    readonly AchievementDetailPageView m_achievementDetailPageView;
+
+    public AchievementDetailPageController(LocalDirector localDirector, PageView pageView) : base(localDirector, pageView)
+    {
+        m_achievementDetailPageView = pageView as AchievementDetailPageView;
+    }
+
+    // The page data is the achievement tapped on the achievements page.
+    protected override void RefreshInternal(Action callback)
+    {
+        m_achievementDetailPageView.ShowAchievement(m_pageData as AchievementModel);
+        callback.SafeInvoke();
+    }
 }
 
 public sealed class LeaderboardPageController : PageController

@@ -120,6 +120,21 @@ namespace PlayFab.ClientModels
 		public string Message { get; set; }
 	}
 
+	public class GetFriendsListRequest
+	{
+	}
+
+	public class GetFriendsListResult
+	{
+		public List<FriendInfo> Friends { get; set; }
+	}
+
+	public class FriendInfo
+	{
+		public string FriendPlayFabId { get; set; }
+		public string TitleDisplayName { get; set; }
+	}
+
 	public class GetTimeRequest
 	{
 	}

@@ -3,6 +3,7 @@
 // with ConnectionError. The title itself is in PlayFabTitle.cs; PlayFabStandIn is the tests' handle on it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PlayFab.ClientModels;
 using PlayFab.EntityModels;
 
@@ -130,6 +131,14 @@ namespace PlayFab
 			PlayFabTitle.Call("/Client/ExecuteCloudScript", true, () => PlayFabTitle.RunCloudScript(functionName, parameters), onSuccess, onError);
 		}
 
+		public static void GetFriendsList(GetFriendsListRequest request, Action<GetFriendsListResult> onSuccess, Action<PlayFabError> onError)
+		{
+			PlayFabTitle.Call("/Client/GetFriendsList", true, () => new GetFriendsListResult
+			{
+				Friends = PlayFabTitle.Current.m_friends.Select(friend => new FriendInfo { FriendPlayFabId = friend.Key, TitleDisplayName = friend.Value }).ToList()
+			}, onSuccess, onError);
+		}
+
 		public static void GetTime(GetTimeRequest request, Action<GetTimeResult> onSuccess, Action<PlayFabError> onError)
 		{
 			PlayFabTitle.Call("/Client/GetTime", true, () => new GetTimeResult { Time = PlayFabTitle.ServerTime }, onSuccess, onError);
@@ -213,6 +222,13 @@ namespace PlayFab
 		public static string GetPublisherReadOnlyData(string playFabId, string key)
 		{
 			return PlayFabTitle.Lookup(playFabId, a => a.m_publisherReadOnlyData, key);
+		}
+
+		/// <summary>Makes the other player a friend of the player's account.</summary>
+		public static void AddFriend(string playFabId, string friendPlayFabId, string friendDisplayName)
+		{
+			PlayFabTitle.FindById(playFabId).m_friends[friendPlayFabId] = friendDisplayName;
+			PlayFabTitle.Save();
 		}
 
 		/// <summary>Stores a file for the entity (replacing one of the same name), which GetFiles then lists.</summary>

@@ -1,5 +1,5 @@
 // Stand-in only: the PlayFab title behind PlayFabClientAPI and PlayFabEntityAPI. Accounts by custom ID with their
-// four data stores, title data seeded from Resources "Server/TitleData", the two global bank cloud scripts and
+// four data stores and friends, title data seeded from Resources "Server/TitleData", the two global bank cloud scripts and
 // entity files. Like a real server it outlives a start: it is read at its first call from k_fileName in the
 // device's data folder (entity files beside it) and written there at each change. Calls answer on the next
 // frame; EngineLoop.Reset forgets what was read, so a new data folder is a new, empty server.
@@ -30,6 +30,8 @@ namespace PlayFab
 			public Dictionary<string, string> m_readOnlyData = new Dictionary<string, string>();
 			public Dictionary<string, string> m_publisherData = new Dictionary<string, string>();
 			public Dictionary<string, string> m_publisherReadOnlyData = new Dictionary<string, string>();
+			/// <summary>The friends' display names by PlayFab ID.</summary>
+			public Dictionary<string, string> m_friends = new Dictionary<string, string>();
 		}
 
 		/// <summary>What the title holds, as its file keeps it (field names without their m_).</summary>
@@ -143,7 +145,7 @@ namespace PlayFab
 			File.WriteAllText(Path.Combine(UnityEngine.Application.persistentDataPath, k_fileName), JsonSerializer.Serialize(Title, k_fileOptions));
 		}
 
-		static Account FindById(string playFabId)
+		internal static Account FindById(string playFabId)
 		{
 			return Title.m_accountsByCustomId.Values.FirstOrDefault(a => a.m_playFabId == playFabId);
 		}
