@@ -15,25 +15,12 @@ namespace DG.Tweening
 
 	public delegate void DOSetter<in T>(T pNewValue);
 
+	/// <summary>The curves the game names; the stand-in moves every tween evenly.</summary>
 	public enum Ease
 	{
-		Unset,
-		Linear,
-		InSine,
-		OutSine,
-		InOutSine,
-		InQuad,
-		OutQuad,
-		InOutQuad,
 		InCirc,
-		OutCirc,
-		InOutCirc,
 		InElastic,
-		OutElastic,
-		InOutElastic,
-		InBack,
 		OutBack,
-		InOutBack,
 		InBounce,
 		OutBounce,
 		InOutBounce
@@ -46,7 +33,6 @@ namespace DG.Tweening
 
 		internal bool m_active = true;
 		internal Sequence m_owner;
-		internal Ease m_ease = Ease.OutQuad;
 		internal TweenCallback m_onComplete;
 		float m_elapsed;
 
@@ -92,12 +78,6 @@ namespace DG.Tweening
 		}
 
 		public bool IsActive()
-		{
-			return m_active;
-		}
-
-		/// <summary>Nothing pauses a tween, so a live one is playing.</summary>
-		public bool IsPlaying()
 		{
 			return m_active;
 		}
@@ -215,15 +195,6 @@ namespace DG.Tweening
 		public Sequence AppendCallback(TweenCallback callback)
 		{
 			return Add(m_duration, null, callback);
-		}
-
-		public Sequence AppendInterval(float interval)
-		{
-			if (CanAdd())
-			{
-				m_duration += Math.Max(0f, interval);
-			}
-			return this;
 		}
 
 		/// <summary>A sequence plays from its creation; nothing pauses it.</summary>
@@ -427,10 +398,6 @@ namespace DG.Tweening
 	{
 		public static T SetEase<T>(this T t, Ease ease) where T : Tween
 		{
-			if (t != null)
-			{
-				t.m_ease = ease;
-			}
 			return t;
 		}
 
@@ -440,12 +407,6 @@ namespace DG.Tweening
 			{
 				t.m_onComplete = action;
 			}
-			return t;
-		}
-
-		/// <summary>Tweens play from their creation; nothing pauses them.</summary>
-		public static T Play<T>(this T t) where T : Tween
-		{
 			return t;
 		}
 	}

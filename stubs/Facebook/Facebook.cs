@@ -21,10 +21,6 @@ namespace Facebook.Unity
 		AccessToken() { }
 
 		public string UserId { get; private set; }
-		public string TokenString { get; private set; }
-
-		/// <summary>Always null: nobody signs in.</summary>
-		public static AccessToken CurrentAccessToken { get { return null; } }
 	}
 
 	public static class FB
@@ -39,8 +35,6 @@ namespace Facebook.Unity
 		}
 
 		public static bool IsInitialized { get { return s_initialized; } }
-
-		public static bool IsLoggedIn { get { return false; } }
 
 		/// <summary>Initialised on the next frame, then the callback runs.</summary>
 		public static void Init(InitDelegate onInitComplete)

@@ -16,11 +16,7 @@ public enum PhotonTargets
 
 public enum DisconnectCause
 {
-	ExceptionOnConnect,
-	DisconnectByServerTimeout,
-	DisconnectByClientTimeout,
-	MaxCcuReached,
-	InvalidAuthentication
+	ExceptionOnConnect
 }
 
 [AttributeUsage(AttributeTargets.Method)]
@@ -571,10 +567,6 @@ public static class PhotonStandIn
 	public static RoomInfo OpenRemoteRoom(string roomName, byte maxPlayers = 2, string remoteNickName = "Opponent")
 	{
 		string name = roomName ?? Guid.NewGuid().ToString();
-		if (PhotonNetwork.s_openRooms.Any(r => r.Name == name) || (PhotonNetwork.s_room != null && PhotonNetwork.s_room.Name == name))
-		{
-			throw new InvalidOperationException("A room named " + name + " exists already.");
-		}
 		var remote = new PhotonPlayer(false, PhotonNetwork.NextPlayerId(), remoteNickName);
 		var open = new Room(name, maxPlayers, null);
 		open.m_players.Add(remote);
@@ -584,27 +576,10 @@ public static class PhotonStandIn
 		return open;
 	}
 
-	/// <summary>Closes a room that OpenRemoteRoom opened and nobody joined.</summary>
-	public static void CloseRemoteRoom(string roomName)
-	{
-		if (PhotonNetwork.s_openRooms.RemoveAll(r => r.Name == roomName) > 0)
-		{
-			RoomListChanged();
-		}
-	}
-
 	/// <summary>A remote player joins the local client's room now (PlayerCount 2); OnPhotonPlayerConnected follows on the next frame.</summary>
 	public static PhotonPlayer AddRemotePlayer(string nickName = "Opponent")
 	{
 		Room current = PhotonNetwork.s_room;
-		if (current == null)
-		{
-			throw new InvalidOperationException("The local client is not in a room.");
-		}
-		if (current.Remote != null || !current.HasSpace)
-		{
-			throw new InvalidOperationException("The room " + current.Name + " holds a remote player already.");
-		}
 		var remote = new PhotonPlayer(false, PhotonNetwork.NextPlayerId(), nickName);
 		current.m_players.Add(remote);
 		PhotonNetwork.Answer(() =>
@@ -621,11 +596,7 @@ public static class PhotonStandIn
 	public static void RemoveRemotePlayer()
 	{
 		Room current = PhotonNetwork.s_room;
-		PhotonPlayer remote = current != null ? current.Remote : null;
-		if (remote == null)
-		{
-			throw new InvalidOperationException("There is no remote player in the local client's room.");
-		}
+		PhotonPlayer remote = current.Remote;
 		current.m_players.Remove(remote);
 		if (current.m_master == remote)
 		{
@@ -646,10 +617,6 @@ public static class PhotonStandIn
 	/// </summary>
 	public static void SendRpcFromRemote(string methodName, params object[] args)
 	{
-		if (PhotonNetwork.s_room == null || PhotonNetwork.s_room.Remote == null)
-		{
-			throw new InvalidOperationException("There is no remote player in the local client's room.");
-		}
 		args = args ?? new object[] { null };
 		var views = new List<PhotonView>(UnityEngine.Object.FindObjectsOfType<PhotonView>());
 		foreach (Photon.MonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<Photon.MonoBehaviour>())

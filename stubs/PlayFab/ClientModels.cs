@@ -44,16 +44,6 @@ namespace PlayFab.ClientModels
 		public string DisplayName { get; set; }
 	}
 
-	public class UpdateUserTitleDisplayNameRequest
-	{
-		public string DisplayName { get; set; }
-	}
-
-	public class UpdateUserTitleDisplayNameResult
-	{
-		public string DisplayName { get; set; }
-	}
-
 	public class GetUserDataRequest
 	{
 		/// <summary>The keys to read; null or empty reads every key.</summary>

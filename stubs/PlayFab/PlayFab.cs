@@ -29,12 +29,6 @@ namespace PlayFab
 	{
 		public PlayFabErrorCode Error { get; set; }
 		public string ErrorMessage { get; set; }
-		internal string m_apiEndpoint;
-
-		public string GenerateErrorReport()
-		{
-			return (m_apiEndpoint ?? string.Empty) + ": " + ErrorMessage;
-		}
 	}
 
 	public static class PlayFabClientAPI
@@ -48,12 +42,12 @@ namespace PlayFab
 		{
 			string customId = request?.CustomId;
 			bool create = request?.CreateAccount == true;
-			PlayFabTitle.Call("/Client/LoginWithCustomID", false, () => PlayFabTitle.Login(customId, create), onSuccess, onError);
+			PlayFabTitle.Call(false, () => PlayFabTitle.Login(customId, create), onSuccess, onError);
 		}
 
 		public static void GetAccountInfo(GetAccountInfoRequest request, Action<GetAccountInfoResult> onSuccess, Action<PlayFabError> onError)
 		{
-			PlayFabTitle.Call("/Client/GetAccountInfo", true, () =>
+			PlayFabTitle.Call(true, () =>
 			{
 				PlayFabTitle.Account account = PlayFabTitle.Current;
 				return new GetAccountInfoResult
@@ -67,73 +61,53 @@ namespace PlayFab
 			}, onSuccess, onError);
 		}
 
-		public static void UpdateUserTitleDisplayName(UpdateUserTitleDisplayNameRequest request, Action<UpdateUserTitleDisplayNameResult> onSuccess, Action<PlayFabError> onError)
-		{
-			string displayName = request?.DisplayName;
-			PlayFabTitle.Call("/Client/UpdateUserTitleDisplayName", true, () =>
-			{
-				if (string.IsNullOrWhiteSpace(displayName))
-				{
-					throw PlayFabTitle.Fail(PlayFabErrorCode.InvalidParams, "Invalid input parameters");
-				}
-				PlayFabTitle.Current.m_displayName = displayName;
-				PlayFabTitle.Save();
-				return new UpdateUserTitleDisplayNameResult { DisplayName = displayName };
-			}, onSuccess, onError);
-		}
-
 		public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> onSuccess, Action<PlayFabError> onError)
 		{
-			GetAccountData("/Client/GetUserData", request, a => a.m_userData, onSuccess, onError);
+			GetAccountData(request, a => a.m_userData, onSuccess, onError);
 		}
 
 		public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> onSuccess, Action<PlayFabError> onError)
 		{
-			UpdateAccountData("/Client/UpdateUserData", request, a => a.m_userData, onSuccess, onError);
-		}
-
-		public static void GetUserReadOnlyData(GetUserDataRequest request, Action<GetUserDataResult> onSuccess, Action<PlayFabError> onError)
-		{
-			GetAccountData("/Client/GetUserReadOnlyData", request, a => a.m_readOnlyData, onSuccess, onError);
+			UpdateAccountData(request, a => a.m_userData, onSuccess, onError);
 		}
 
 		public static void GetUserPublisherData(GetUserDataRequest request, Action<GetUserDataResult> onSuccess, Action<PlayFabError> onError)
 		{
-			GetAccountData("/Client/GetUserPublisherData", request, a => a.m_publisherData, onSuccess, onError);
+			GetAccountData(request, a => a.m_publisherData, onSuccess, onError);
 		}
 
 		public static void UpdateUserPublisherData(UpdateUserDataRequest request, Action<UpdateUserDataResult> onSuccess, Action<PlayFabError> onError)
 		{
-			UpdateAccountData("/Client/UpdateUserPublisherData", request, a => a.m_publisherData, onSuccess, onError);
+			UpdateAccountData(request, a => a.m_publisherData, onSuccess, onError);
 		}
 
 		public static void GetUserPublisherReadOnlyData(GetUserDataRequest request, Action<GetUserDataResult> onSuccess, Action<PlayFabError> onError)
 		{
-			GetAccountData("/Client/GetUserPublisherReadOnlyData", request, a => a.m_publisherReadOnlyData, onSuccess, onError);
+			GetAccountData(request, a => a.m_publisherReadOnlyData, onSuccess, onError);
 		}
 
 		public static void GetTitleData(GetTitleDataRequest request, Action<GetTitleDataResult> onSuccess, Action<PlayFabError> onError)
 		{
 			List<string> keys = request?.Keys == null ? null : new List<string>(request.Keys);
-			PlayFabTitle.Call("/Client/GetTitleData", true, () => new GetTitleDataResult { Data = PlayFabTitle.Select(PlayFabTitle.TitleData, keys) }, onSuccess, onError);
+			PlayFabTitle.Call(true, () => new GetTitleDataResult { Data = PlayFabTitle.Select(PlayFabTitle.TitleData, keys) }, onSuccess, onError);
 		}
 
 		public static void GetPublisherData(GetPublisherDataRequest request, Action<GetPublisherDataResult> onSuccess, Action<PlayFabError> onError)
 		{
 			List<string> keys = request?.Keys == null ? null : new List<string>(request.Keys);
-			PlayFabTitle.Call("/Client/GetPublisherData", true, () => new GetPublisherDataResult { Data = PlayFabTitle.Select(PlayFabTitle.PublisherData, keys) }, onSuccess, onError);
+			PlayFabTitle.Call(true, () => new GetPublisherDataResult { Data = PlayFabTitle.Select(PlayFabTitle.PublisherData, keys) }, onSuccess, onError);
 		}
 
 		public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> onSuccess, Action<PlayFabError> onError)
 		{
 			string functionName = request?.FunctionName;
-			Dictionary<string, object> parameters = PlayFabTitle.ToDictionary(request?.FunctionParameter);
-			PlayFabTitle.Call("/Client/ExecuteCloudScript", true, () => PlayFabTitle.RunCloudScript(functionName, parameters), onSuccess, onError);
+			Dictionary<string, object> parameters = request?.FunctionParameter as Dictionary<string, object> ?? new Dictionary<string, object>();
+			PlayFabTitle.Call(true, () => PlayFabTitle.RunCloudScript(functionName, parameters), onSuccess, onError);
 		}
 
 		public static void GetFriendsList(GetFriendsListRequest request, Action<GetFriendsListResult> onSuccess, Action<PlayFabError> onError)
 		{
-			PlayFabTitle.Call("/Client/GetFriendsList", true, () => new GetFriendsListResult
+			PlayFabTitle.Call(true, () => new GetFriendsListResult
 			{
 				Friends = PlayFabTitle.Current.m_friends.Select(friend => new FriendInfo { FriendPlayFabId = friend.Key, TitleDisplayName = friend.Value }).ToList()
 			}, onSuccess, onError);
@@ -141,13 +115,13 @@ namespace PlayFab
 
 		public static void GetTime(GetTimeRequest request, Action<GetTimeResult> onSuccess, Action<PlayFabError> onError)
 		{
-			PlayFabTitle.Call("/Client/GetTime", true, () => new GetTimeResult { Time = PlayFabTitle.ServerTime }, onSuccess, onError);
+			PlayFabTitle.Call(true, () => new GetTimeResult { Time = PlayFabTitle.ServerTime }, onSuccess, onError);
 		}
 
-		static void GetAccountData(string api, GetUserDataRequest request, Func<PlayFabTitle.Account, Dictionary<string, string>> store, Action<GetUserDataResult> onSuccess, Action<PlayFabError> onError)
+		static void GetAccountData(GetUserDataRequest request, Func<PlayFabTitle.Account, Dictionary<string, string>> store, Action<GetUserDataResult> onSuccess, Action<PlayFabError> onError)
 		{
 			List<string> keys = request?.Keys == null ? null : new List<string>(request.Keys);
-			PlayFabTitle.Call(api, true, () =>
+			PlayFabTitle.Call(true, () =>
 			{
 				var data = new Dictionary<string, UserDataRecord>();
 				foreach (KeyValuePair<string, string> pair in PlayFabTitle.Select(store(PlayFabTitle.Current), keys))
@@ -158,10 +132,10 @@ namespace PlayFab
 			}, onSuccess, onError);
 		}
 
-		static void UpdateAccountData(string api, UpdateUserDataRequest request, Func<PlayFabTitle.Account, Dictionary<string, string>> store, Action<UpdateUserDataResult> onSuccess, Action<PlayFabError> onError)
+		static void UpdateAccountData(UpdateUserDataRequest request, Func<PlayFabTitle.Account, Dictionary<string, string>> store, Action<UpdateUserDataResult> onSuccess, Action<PlayFabError> onError)
 		{
 			Dictionary<string, string> changes = request?.Data == null ? null : new Dictionary<string, string>(request.Data);
-			PlayFabTitle.Call(api, true, () =>
+			PlayFabTitle.Call(true, () =>
 			{
 				if (changes == null)
 				{
@@ -179,7 +153,7 @@ namespace PlayFab
 		public static void GetFiles(GetFilesRequest request, Action<GetFilesResponse> onSuccess, Action<PlayFabError> onError)
 		{
 			string entityId = request?.Entity?.Id;
-			PlayFabTitle.Call("/File/GetFiles", true, () =>
+			PlayFabTitle.Call(true, () =>
 			{
 				if (string.IsNullOrEmpty(entityId))
 				{

@@ -1,11 +1,10 @@
 // Stand-in only: the PlayFab title behind PlayFabClientAPI and PlayFabEntityAPI. Accounts by custom ID with their
-// four data stores and friends, title data seeded from Resources "Server/TitleData", the two global bank cloud scripts and
+// three data stores and friends, title data seeded from Resources "Server/TitleData", the two global bank cloud scripts and
 // entity files. Like a real server it outlives a start: it is read at its first call from k_fileName in the
 // device's data folder (entity files beside it) and written there at each change. Calls answer on the next
 // frame; EngineLoop.Reset forgets what was read, so a new data folder is a new, empty server.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -27,7 +26,6 @@ namespace PlayFab
 			public string m_entityId;
 			public string m_displayName;
 			public Dictionary<string, string> m_userData = new Dictionary<string, string>();
-			public Dictionary<string, string> m_readOnlyData = new Dictionary<string, string>();
 			public Dictionary<string, string> m_publisherData = new Dictionary<string, string>();
 			public Dictionary<string, string> m_publisherReadOnlyData = new Dictionary<string, string>();
 			/// <summary>The friends' display names by PlayFab ID.</summary>
@@ -153,22 +151,22 @@ namespace PlayFab
 		#region Calls
 
 		/// <summary>Answers the call on the next frame: offline, not logged in, or what serve returns or fails with.</summary>
-		internal static void Call<TResult>(string api, bool needsLogin, Func<TResult> serve, Action<TResult> onSuccess, Action<PlayFabError> onError)
+		internal static void Call<TResult>(bool needsLogin, Func<TResult> serve, Action<TResult> onSuccess, Action<PlayFabError> onError)
 		{
-			UnityEngine.EngineLoop.Post(() => Answer(api, needsLogin, serve, onSuccess, onError));
+			UnityEngine.EngineLoop.Post(() => Answer(needsLogin, serve, onSuccess, onError));
 		}
 
-		static void Answer<TResult>(string api, bool needsLogin, Func<TResult> serve, Action<TResult> onSuccess, Action<PlayFabError> onError)
+		static void Answer<TResult>(bool needsLogin, Func<TResult> serve, Action<TResult> onSuccess, Action<PlayFabError> onError)
 		{
 			TResult result = default(TResult);
 			PlayFabError error = null;
 			if (s_offline)
 			{
-				error = MakeError(api, PlayFabErrorCode.ConnectionError, k_noConnection);
+				error = MakeError(PlayFabErrorCode.ConnectionError, k_noConnection);
 			}
 			else if (needsLogin && s_current == null)
 			{
-				error = MakeError(api, PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method");
+				error = MakeError(PlayFabErrorCode.NotAuthenticated, "Must be logged in to call this method");
 			}
 			else
 			{
@@ -178,12 +176,12 @@ namespace PlayFab
 				}
 				catch (RequestFailed failure)
 				{
-					error = MakeError(api, failure.m_code, failure.Message);
+					error = MakeError(failure.m_code, failure.Message);
 				}
 				catch (Exception e)
 				{
 					UnityEngine.Debug.LogException(e);
-					error = MakeError(api, PlayFabErrorCode.ServiceUnavailable, "Internal server error");
+					error = MakeError(PlayFabErrorCode.ServiceUnavailable, "Internal server error");
 				}
 			}
 			try
@@ -204,9 +202,9 @@ namespace PlayFab
 			}
 		}
 
-		static PlayFabError MakeError(string api, PlayFabErrorCode code, string message)
+		static PlayFabError MakeError(PlayFabErrorCode code, string message)
 		{
-			return new PlayFabError { Error = code, ErrorMessage = message, m_apiEndpoint = api };
+			return new PlayFabError { Error = code, ErrorMessage = message };
 		}
 
 		internal static Exception Fail(PlayFabErrorCode code, string message)
@@ -357,41 +355,6 @@ namespace PlayFab
 
 		#region Cloud scripts
 
-		/// <summary>The function parameter as a string-keyed dictionary (through System.Text.Json when it is not one).</summary>
-		internal static Dictionary<string, object> ToDictionary(object parameter)
-		{
-			var result = new Dictionary<string, object>();
-			if (parameter == null)
-			{
-				return result;
-			}
-			if (parameter is IDictionary<string, object> dictionary)
-			{
-				foreach (KeyValuePair<string, object> pair in dictionary)
-				{
-					result[pair.Key] = pair.Value;
-				}
-				return result;
-			}
-			JsonElement element;
-			try
-			{
-				element = parameter is JsonElement given ? given : JsonSerializer.SerializeToElement(parameter, parameter.GetType());
-			}
-			catch (Exception)
-			{
-				return result;
-			}
-			if (element.ValueKind == JsonValueKind.Object)
-			{
-				foreach (JsonProperty property in element.EnumerateObject())
-				{
-					result[property.Name] = property.Value.Clone();
-				}
-			}
-			return result;
-		}
-
 		internal static ExecuteCloudScriptResult RunCloudScript(string functionName, Dictionary<string, object> args)
 		{
 			bool success;
@@ -487,72 +450,17 @@ namespace PlayFab
 
 		static string ArgString(Dictionary<string, object> args, string key)
 		{
-			if (!args.TryGetValue(key, out object value) || value == null)
-			{
-				return null;
-			}
-			if (value is JsonElement element)
-			{
-				switch (element.ValueKind)
-				{
-					case JsonValueKind.String:
-						return element.GetString();
-					case JsonValueKind.Null:
-					case JsonValueKind.Undefined:
-						return null;
-					default:
-						return element.GetRawText();
-				}
-			}
-			return Convert.ToString(value, CultureInfo.InvariantCulture);
+			return args.TryGetValue(key, out object value) ? value as string : null;
 		}
 
 		static bool ArgNumber(Dictionary<string, object> args, string key, out long number)
 		{
 			number = 0;
-			if (!args.TryGetValue(key, out object value) || value == null)
+			if (!args.TryGetValue(key, out object value) || !(value is int || value is long))
 			{
 				return false;
 			}
-			double real;
-			if (value is JsonElement element)
-			{
-				if (element.ValueKind == JsonValueKind.Number)
-				{
-					real = element.GetDouble();
-				}
-				else if (element.ValueKind != JsonValueKind.String || !double.TryParse(element.GetString(), NumberStyles.Float, CultureInfo.InvariantCulture, out real))
-				{
-					return false;
-				}
-			}
-			else if (value is string text)
-			{
-				if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out real))
-				{
-					return false;
-				}
-			}
-			else if (value is IConvertible convertible)
-			{
-				try
-				{
-					real = convertible.ToDouble(CultureInfo.InvariantCulture);
-				}
-				catch (Exception)
-				{
-					return false;
-				}
-			}
-			else
-			{
-				return false;
-			}
-			if (double.IsNaN(real) || double.IsInfinity(real))
-			{
-				return false;
-			}
-			number = (long)Math.Round(real);
+			number = Convert.ToInt64(value);
 			return true;
 		}
 

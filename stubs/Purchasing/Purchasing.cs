@@ -11,33 +11,23 @@ namespace UnityEngine.Purchasing
 	public enum ProductType
 	{
 		Consumable,
-		NonConsumable,
-		Subscription
+		NonConsumable
 	}
 
 	public enum PurchaseProcessingResult
 	{
-		Complete,
-		Pending
+		Complete
 	}
 
 	public enum PurchaseFailureReason
 	{
-		PurchasingUnavailable,
-		ExistingPurchasePending,
 		ProductUnavailable,
-		SignatureInvalid,
-		UserCancelled,
-		PaymentDeclined,
-		DuplicateTransaction,
-		Unknown
+		PaymentDeclined
 	}
 
 	public enum InitializationFailureReason
 	{
-		PurchasingUnavailable,
-		NoProductsAvailable,
-		AppNotKnown
+		NoProductsAvailable
 	}
 
 	public interface IPurchasingModule { }
@@ -56,7 +46,6 @@ namespace UnityEngine.Purchasing
 	{
 		ProductCollection products { get; }
 		void InitiatePurchase(string productId);
-		void ConfirmPendingPurchase(Product product);
 	}
 
 	public sealed class StandardPurchasingModule : IPurchasingModule
@@ -284,8 +273,6 @@ namespace UnityEngine.Purchasing
 	{
 		readonly IStoreListener m_listener;
 		readonly ProductCollection m_products;
-		readonly HashSet<string> m_pending = new HashSet<string>();
-		bool m_purchasing;
 
 		internal StoreController(IStoreListener listener, ProductCollection products)
 		{
@@ -304,15 +291,8 @@ namespace UnityEngine.Purchasing
 				EngineLoop.Post(() => Fail(product, PurchaseFailureReason.ProductUnavailable));
 				return;
 			}
-			if (m_purchasing || m_pending.Contains(productId))
-			{
-				EngineLoop.Post(() => Fail(product, PurchaseFailureReason.ExistingPurchasePending));
-				return;
-			}
-			m_purchasing = true;
 			EngineLoop.Post(() =>
 			{
-				m_purchasing = false;
 				if (!UnityPurchasing.TakePayment())
 				{
 					Fail(product, PurchaseFailureReason.PaymentDeclined);
@@ -320,19 +300,8 @@ namespace UnityEngine.Purchasing
 				}
 				product.receipt = "{\"Store\":\"StandIn\",\"TransactionID\":\"" + Guid.NewGuid().ToString("N") + "\",\"Payload\":\"\"}";
 				Debug.Log("Unity IAP: purchase of " + productId + " paid");
-				if (m_listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending)
-				{
-					m_pending.Add(productId);
-				}
+				m_listener.ProcessPurchase(new PurchaseEventArgs(product));
 			});
-		}
-
-		public void ConfirmPendingPurchase(Product product)
-		{
-			if (product != null)
-			{
-				m_pending.Remove(product.definition.id);
-			}
 		}
 
 		void Fail(Product product, PurchaseFailureReason reason)
@@ -347,8 +316,5 @@ namespace UnityEngine.Purchasing.Security
 {
 	public class IAPSecurityException : Exception
 	{
-		public IAPSecurityException() { }
-
-		public IAPSecurityException(string message) : base(message) { }
 	}
 }

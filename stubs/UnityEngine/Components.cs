@@ -29,13 +29,7 @@ namespace UnityEngine
 			}
 		}
 
-		public float speed { get; set; } = 1f;
-
 		public void Play(string stateName)
-		{
-		}
-
-		public void Play(string stateName, int layer)
 		{
 		}
 	}
@@ -45,7 +39,6 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
 		public bool mute { get; set; }
-		public float volume { get; set; } = 1f;
 		public bool isPlaying { get; private set; }
 
 		public void Play()
@@ -66,7 +59,5 @@ namespace UnityEngine
 	public class CanvasGroup : Behaviour
 	{
 		public float alpha { get; set; } = 1f;
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 	}
 }

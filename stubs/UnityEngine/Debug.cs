@@ -43,11 +43,6 @@ namespace UnityEngine
 			Write(LogType.Exception, "Exception: ", exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
 		}
 
-		public static void Assert(bool condition)
-		{
-			Assert(condition, "Assertion failed");
-		}
-
 		public static void Assert(bool condition, string message)
 		{
 			if (!condition)
@@ -84,15 +79,8 @@ namespace UnityEngine
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
 		static string s_persistentDataPath;
-		static bool s_quit;
 
 		public static event LogCallback logMessageReceived;
-		public static event Action quitting;
-
-		static Application()
-		{
-			EngineLoop.AddResetHandler(() => s_quit = false);
-		}
 
 		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
@@ -122,16 +110,6 @@ namespace UnityEngine
 		public static void OpenURL(string url)
 		{
 			Debug.Log("OpenURL: " + url);
-		}
-
-		public static void Quit()
-		{
-			if (s_quit)
-			{
-				return;
-			}
-			s_quit = true;
-			quitting?.Invoke();
 		}
 
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
@@ -176,42 +154,9 @@ namespace UnityEngine
 			Set(key, value);
 		}
 
-		public static float GetFloat(string key)
-		{
-			return GetFloat(key, 0f);
-		}
-
-		public static float GetFloat(string key, float defaultValue)
-		{
-			return Values.TryGetValue(key, out object value) && value is float f ? f : defaultValue;
-		}
-
-		public static void SetFloat(string key, float value)
-		{
-			Set(key, value);
-		}
-
-		public static string GetString(string key)
-		{
-			return GetString(key, "");
-		}
-
-		public static string GetString(string key, string defaultValue)
-		{
-			return Values.TryGetValue(key, out object value) && value is string s ? s : defaultValue;
-		}
-
 		public static void SetString(string key, string value)
 		{
 			Set(key, value ?? "");
-		}
-
-		public static void DeleteKey(string key)
-		{
-			if (Values.Remove(key))
-			{
-				Write();
-			}
 		}
 
 		public static void DeleteAll()
@@ -251,8 +196,7 @@ namespace UnityEngine
 			}
 		}
 
-		// The file keeps each type apart, so an int and a float stay what they were:
-		// {"ints": {...}, "floats": {...}, "strings": {...}}
+		// The file keeps each type apart: {"ints": {...}, "strings": {...}}
 		static Dictionary<string, object> Read(string file)
 		{
 			var values = new Dictionary<string, object>();
@@ -272,9 +216,6 @@ namespace UnityEngine
 							{
 								case "ints":
 									values[entry.Name] = entry.Value.GetInt32();
-									break;
-								case "floats":
-									values[entry.Name] = entry.Value.GetSingle();
 									break;
 								case "strings":
 									values[entry.Name] = entry.Value.GetString();
@@ -300,7 +241,6 @@ namespace UnityEngine
 				{
 					writer.WriteStartObject();
 					WriteSection<int>(writer, "ints", (w, v) => w.WriteNumberValue(v));
-					WriteSection<float>(writer, "floats", (w, v) => w.WriteNumberValue(v));
 					WriteSection<string>(writer, "strings", (w, v) => w.WriteStringValue(v));
 					writer.WriteEndObject();
 				}

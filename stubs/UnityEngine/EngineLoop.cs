@@ -23,8 +23,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour m_owner;
@@ -45,11 +43,7 @@ namespace UnityEngine
 		internal static int s_frame;
 
 		public static float deltaTime { get { return EngineLoop.k_frameTime; } }
-		public static float unscaledDeltaTime { get { return EngineLoop.k_frameTime; } }
 		public static float time { get { return (float)Now; } }
-		public static float unscaledTime { get { return time; } }
-		public static float realtimeSinceStartup { get { return time; } }
-		public static int frameCount { get { return s_frame; } }
 		internal static double Now { get { return s_frame * (double)EngineLoop.k_frameTime; } }
 	}
 

@@ -168,8 +168,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		internal IEnumerable<Component> Components { get { return m_components; } }
-
 		internal void RemoveComponent(Component c)
 		{
 			m_components.Remove(c);

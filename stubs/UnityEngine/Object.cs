@@ -51,11 +51,6 @@ namespace UnityEngine
 			return !(a == b);
 		}
 
-		public static implicit operator bool(Object o)
-		{
-			return !IsNull(o);
-		}
-
 		public override bool Equals(object other)
 		{
 			return other is Object o ? this == o : other == null && IsNull(this);
@@ -69,11 +64,6 @@ namespace UnityEngine
 		public static void Destroy(Object obj)
 		{
 			EngineLoop.Destroy(obj, false);
-		}
-
-		public static void DestroyImmediate(Object obj)
-		{
-			EngineLoop.Destroy(obj, true);
 		}
 
 		public static void DontDestroyOnLoad(Object target)
@@ -139,17 +129,12 @@ namespace UnityEngine
 		public GameObject gameObject { get { return m_gameObject; } }
 		public Transform transform { get { return m_gameObject.transform; } }
 		public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
-		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
 
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
 		public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
 		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-		public bool CompareTag(string t) { return m_gameObject.tag == t; }
 	}
 
 	public class Behaviour : Component
@@ -190,16 +175,6 @@ namespace UnityEngine
 		{
 			EngineLoop.StopCoroutine(routine);
 		}
-
-		public void StopAllCoroutines()
-		{
-			EngineLoop.StopAllCoroutines(this);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
 	}
 
 	public class ScriptableObject : Object
@@ -221,14 +196,10 @@ namespace UnityEngine
 	{
 		public TextAsset(string text) { this.text = text; }
 		public string text { get; }
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
 	}
 
 	/// <summary>Blank: the stand-in draws nothing.</summary>
 	public class Sprite : Object { }
 
-	public class AudioClip : Object
-	{
-		public float length { get { return 0f; } }
-	}
+	public class AudioClip : Object { }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Resources: assets are read from a root folder (the repo's Resources/, or
-// the folder that the WAR_RESOURCES variable or SetRoot names). A text asset is path.json or path.txt;
+// the folder that the WAR_RESOURCES variable names). A text asset is path.json or path.txt;
 // a ScriptableObject is path.json read with JsonUtility; a prefab is path.prefab, which lists the
 // components of its object, one type name a line (an empty file is a blank placeholder). Sprites and
 // audio clips are blank when their file exists, else null.
@@ -13,12 +13,6 @@ namespace UnityEngine
 	public static class Resources
 	{
 		static string s_root;
-
-		/// <summary>Stand-in only: the folder that plays Unity's Resources folders.</summary>
-		public static void SetRoot(string folder)
-		{
-			s_root = Path.GetFullPath(folder);
-		}
 
 		static string Root
 		{
@@ -53,11 +47,6 @@ namespace UnityEngine
 		{
 			string basePath = Path.Combine(Root, path.TrimEnd('/'));
 			return extensions.Select(e => basePath + e).FirstOrDefault(File.Exists);
-		}
-
-		public static Object Load(string path)
-		{
-			return Load(path, typeof(Object));
 		}
 
 		public static T Load<T>(string path) where T : Object
@@ -119,10 +108,6 @@ namespace UnityEngine
 				.Where(o => o != null)
 				.Distinct()
 				.ToArray();
-		}
-
-		public static void UnloadUnusedAssets()
-		{
 		}
 
 		static TextAsset LoadText(string file)

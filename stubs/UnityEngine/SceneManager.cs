@@ -20,8 +20,6 @@ namespace UnityEngine
 		Action<AsyncOperation> m_completed;
 
 		public bool isDone { get; private set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
 
 		public event Action<AsyncOperation> completed
 		{
@@ -73,12 +71,6 @@ namespace UnityEngine.SceneManagement
 
 		public string name { get { return m_data?.m_name; } }
 		public bool isLoaded { get { return m_data != null && m_data.m_loaded; } }
-		public int rootCount { get { return m_data == null ? 0 : m_data.m_roots.Count; } }
-
-		public bool IsValid()
-		{
-			return m_data != null;
-		}
 
 		public GameObject[] GetRootGameObjects()
 		{
@@ -155,11 +147,6 @@ namespace UnityEngine.SceneManagement
 			LoadSceneAsync(sceneName, mode);
 		}
 
-		public static AsyncOperation LoadSceneAsync(string sceneName)
-		{
-			return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-		}
-
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
 			if (!s_builders.ContainsKey(sceneName))
@@ -177,11 +164,6 @@ namespace UnityEngine.SceneManagement
 			var pending = new Pending { m_name = sceneName, m_unload = true, m_operation = new AsyncOperation() };
 			s_pending.Add(pending);
 			return pending.m_operation;
-		}
-
-		public static AsyncOperation UnloadSceneAsync(Scene scene)
-		{
-			return UnloadSceneAsync(scene.name);
 		}
 
 		internal static void ProcessPending()

@@ -21,7 +21,6 @@ namespace UnityEngine
 		public Quaternion localRotation { get; set; } = Quaternion.identity;
 		public Quaternion rotation { get { return localRotation; } set { localRotation = value; } }
 		public Vector3 eulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-		public Vector3 lossyScale { get { return m_parent == null ? localScale : Vector3.Scale(m_parent.lossyScale, localScale); } }
 
 		public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
 		public Transform root { get { return m_parent == null ? this : m_parent.root; } }
@@ -89,16 +88,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Transform GetChild(int index)
-		{
-			return m_children[index];
-		}
-
-		public Transform Find(string childName)
-		{
-			return m_children.Find(c => c.name == childName);
-		}
-
 		public int GetSiblingIndex()
 		{
 			return m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
@@ -118,19 +107,6 @@ namespace UnityEngine
 			SetSiblingIndex(int.MaxValue);
 		}
 
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in Children)
-			{
-				child.SetParent(null);
-			}
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			return Children.GetEnumerator();
@@ -139,9 +115,7 @@ namespace UnityEngine
 
 	public sealed class RectTransform : Transform
 	{
-		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 sizeDelta { get; set; } = new Vector2(k_layoutSpacing, k_layoutSpacing);
 		public Vector2 offsetMin { get; set; }
 		public Vector2 offsetMax { get; set; }
@@ -168,7 +142,6 @@ namespace UnityEngine
 		}
 
 		public Vector2 size { get { return new Vector2(width, height); } }
-		public Vector2 center { get { return new Vector2(x + width * 0.5f, y + height * 0.5f); } }
 
 		public bool Contains(Vector2 point)
 		{

@@ -8,14 +8,12 @@ namespace UnityEngine.UI
 	public class Graphic : MonoBehaviour
 	{
 		public Color color { get; set; } = Color.white;
-		public bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 	}
 
 	public class Image : Graphic
 	{
 		public Sprite sprite { get; set; }
-		public float fillAmount { get; set; } = 1f;
 	}
 
 	public class Selectable : MonoBehaviour
@@ -31,7 +29,6 @@ namespace UnityEngine.UI
 	{
 		float m_minValue;
 		float m_maxValue = 1f;
-		bool m_wholeNumbers;
 		float m_value;
 
 		public float minValue
@@ -54,24 +51,10 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public bool wholeNumbers
-		{
-			get { return m_wholeNumbers; }
-			set
-			{
-				m_wholeNumbers = value;
-				this.value = m_value;
-			}
-		}
-
 		public float value
 		{
 			get { return m_value; }
-			set
-			{
-				float clamped = Mathf.Clamp(value, m_minValue, m_maxValue);
-				m_value = m_wholeNumbers ? (float)System.Math.Round(clamped) : clamped;
-			}
+			set { m_value = Mathf.Clamp(value, m_minValue, m_maxValue); }
 		}
 
 		public float normalizedValue
@@ -81,19 +64,15 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class ScrollRect : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+	public class ScrollRect : MonoBehaviour
 	{
-		// Serialized, as in Unity, so that they get placeholders standing in for the scene's objects.
+		// Serialized, as in Unity, so that it gets a placeholder standing in for the scene's object.
 		[SerializeField] RectTransform m_content;
-		[SerializeField] RectTransform m_viewport;
 
 		float m_horizontalNormalizedPosition;
-		float m_verticalNormalizedPosition;
 
 		public RectTransform content { get { return m_content; } set { m_content = value; } }
-		public RectTransform viewport { get { return m_viewport; } set { m_viewport = value; } }
 		public bool horizontal { get; set; } = true;
-		public bool vertical { get; set; } = true;
 		public float decelerationRate { get; set; } = 0.135f;
 		public Vector2 velocity { get; set; }
 
@@ -101,29 +80,6 @@ namespace UnityEngine.UI
 		{
 			get { return m_horizontalNormalizedPosition; }
 			set { m_horizontalNormalizedPosition = Mathf.Clamp01(value); }
-		}
-
-		public float verticalNormalizedPosition
-		{
-			get { return m_verticalNormalizedPosition; }
-			set { m_verticalNormalizedPosition = Mathf.Clamp01(value); }
-		}
-
-		public void StopMovement()
-		{
-			velocity = Vector2.zero;
-		}
-
-		public virtual void OnBeginDrag(PointerEventData eventData)
-		{
-		}
-
-		public virtual void OnDrag(PointerEventData eventData)
-		{
-		}
-
-		public virtual void OnEndDrag(PointerEventData eventData)
-		{
 		}
 	}
 
@@ -154,32 +110,8 @@ namespace UnityEngine.EventSystems
 		void OnEndDrag(PointerEventData eventData);
 	}
 
-	public interface IPointerClickHandler : IEventSystemHandler
-	{
-		void OnPointerClick(PointerEventData eventData);
-	}
-
 	public class EventSystem : MonoBehaviour
 	{
-		static EventSystem s_current;
-
-		public static EventSystem current { get { return s_current; } }
-
-		void OnEnable()
-		{
-			if (s_current == null)
-			{
-				s_current = this;
-			}
-		}
-
-		void OnDisable()
-		{
-			if (ReferenceEquals(s_current, this))
-			{
-				s_current = null;
-			}
-		}
 	}
 
 	public class BaseEventData
@@ -196,8 +128,6 @@ namespace UnityEngine.EventSystems
 		}
 
 		public Vector2 position { get; set; }
-		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 	}
 }
 

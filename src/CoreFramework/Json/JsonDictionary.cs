@@ -8,9 +8,5 @@ namespace CoreFramework.Json
 		public JsonDictionary()
 		{
 		}
-
-		public JsonDictionary(IDictionary<string, object> other) : base(other)
-		{
-		}
 	}
 }

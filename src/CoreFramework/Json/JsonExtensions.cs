@@ -10,24 +10,9 @@ namespace CoreFramework.Json
 			return JsonWrapper.AsDictionary(data, createIfNull);
 		}
 
-		public static Dictionary<TKey, TValue> AsDictionary<TKey, TValue>(this object data)
-		{
-			return JsonWrapper.AsDictionary<TKey, TValue>(data);
-		}
-
 		public static int AsInt(this object data)
 		{
 			return JsonWrapper.AsInt(data);
-		}
-
-		public static long AsLong(this object data)
-		{
-			return JsonWrapper.AsLong(data);
-		}
-
-		public static float AsFloat(this object data)
-		{
-			return JsonWrapper.AsFloat(data);
 		}
 
 		public static bool AsBool(this object data)
