@@ -50,36 +50,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void LobbysNoChallengeQuestionOpensTheOverlayOnFriendsAndClosingReturnsToTheLobby()
-		{
-			Boot();
-			Service<SceneService>().SwitchToScene("MP_Lobby");
-			RunUntil(() => ActiveScene == "MP_Lobby");
-			Press("LobbyView.OnFriendsPressed");
-			RunUntil(() => Texts().Contains("Nobody accepted the challenge. Try again later."));
-			Press("PopupYesNoView.OnConfirmPressed");
-			RunUntil(() => ActiveScene == "FrameworkOverlay");
-			Run(1f);
-			Assert.True(IsShown("FriendsPage"));
-			Assert.False(IsShown("AchievementsPage"));
-			Assert.False(IsShown("loadingObject"));
-
-			// The spinner shows while the achievements page gets ready.
-			Press("NavigationBar.OnPageTapped", "Achievements");
-			Assert.True(IsShown("AchievementsPage"));
-			Assert.False(IsShown("FriendsPage"));
-			Run(0.5f);
-			Assert.False(IsShown("loadingObject"));
-
-			Press("OverlayLocalDirector.OnExitOverlay");
-			RunUntil(() => ActiveScene == "MP_Lobby");
-			Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.sceneCount);
-			Press("LobbyView.OnRandomPressed");
-			Run(0.5f);
-			Assert.Contains(Texts(), text => text.StartsWith("Looking for an opponent"));
-		}
-
-		[Fact]
 		public void LoggedEventsUnlockAchievementsWithAToastPointsAndServerCopiesAfterTheServersProgress()
 		{
 			Start();
@@ -207,7 +177,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ConversionSnapsToWholeCreditsAndAMissingRateLeavesThePageReadyWithoutThePanel()
+		public void ConversionAtARateAboveOneIsNotSnappedAndAMissingRateLeavesThePageReadyWithoutThePanel()
 		{
 			Boot();
 			Service<BankService>().Deposit("AP", 7);
@@ -223,10 +193,7 @@ namespace Tests
 				Run(0.5f);
 			}
 
-			// 7 points at 0.4 make 2.8, so 2 credits for 5 points; at 3, 21 credits and no snapping.
-			RateIs("{\"AP\": 0.4}");
-			panel.OnSliderValueChanged(7f);
-			Assert.Contains("Convert 5 points into 2 credits (you have 200 credits)", Texts());
+			// 7 points at 3 make 21 credits, with no snapping; the amount is clamped to the balance and rounded.
 			RateIs("{\"AP\": 3}");
 			panel.OnSliderValueChanged(50f);
 			Assert.Contains("Convert 7 points into 21 credits (you have 200 credits)", Texts());

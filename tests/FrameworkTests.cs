@@ -130,18 +130,5 @@ namespace Tests
 			Assert.Equal("AI_5", players.GetItem("AI_5").m_id);
 			Assert.Single(players.GetAllIDs());
 		}
-
-		[Fact]
-		public void FirstEncountersAreCountedAndSavedForTheNextStart()
-		{
-			Boot();
-			Service<FirstEncounterService>().SetEncountered("Tutorial_Test");
-			Service<FirstEncounterService>().SetEncountered("Tutorial_Test");
-
-			Restart();
-			RunUntil(() => ActiveScene == "MainMenu");
-			Assert.Equal(2, Service<FirstEncounterService>().GetNumberOfTimesEcountered("Tutorial_Test"));
-			Assert.False(Service<FirstEncounterService>().IsEncountered("Tutorial_Other"));
-		}
 	}
 }

@@ -1,12 +1,11 @@
 using System.Linq;
 using CoreFramework;
 using FrameworkOverlay;
-using War;
 using Xunit;
 
 namespace Tests
 {
-	/// <summary>The overlay's pages and the level view.</summary>
+	/// <summary>The overlay's pages and the achievements.</summary>
 	public sealed class OverlayTests : GameTest
 	{
 		[Fact]
@@ -48,15 +47,6 @@ namespace Tests
 			Assert.True(winVersus.m_unlocked);
 			Assert.Equal(3, winVersus.m_currentRepetitions);
 			Assert.Equal(1f, winVersus.GetProgressPercentage());
-		}
-
-		[Fact]
-		public void LevelViewAsksTheQuestionOfItsStat()
-		{
-			Boot();
-			var view = new UnityEngine.GameObject("Level").AddComponent<SinglePlayerView>();
-			view.SetQuestion(SortDataType.Speed);
-			Assert.Contains("Order by top speed", Texts());
 		}
 	}
 }

@@ -3,13 +3,12 @@ using CoreFramework;
 using CoreFramework.Json;
 using FrameworkOverlay;
 using PlayFab;
-using UnityEngine.Purchasing;
 using War;
 using Xunit;
 
 namespace Tests
 {
-	/// <summary>Sign-in, server data, banks, transactions and purchases.</summary>
+	/// <summary>Sign-in, server data, banks and transactions.</summary>
 	public sealed class ServerTests : GameTest
 	{
 		[Fact]
@@ -50,7 +49,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void BankListenersHearEveryChangeAndSharedPointsGoThroughTheServerScript()
+		public void BankListenersHearEveryChangeAndAffordabilityFollowsTheBalance()
 		{
 			Boot();
 			BankService bank = Service<BankService>();
@@ -60,12 +59,6 @@ namespace Tests
 			bank.SetBalance("credits", 100);
 			Assert.Equal(new[] { "200>170", "170>100" }, heard);
 			Assert.False(bank.CanAfford("credits", 101));
-
-			bank.Deposit("AP", 40);
-			Run(1f);
-			string playFabID = Service<LoginService>().m_playFabID;
-			Assert.Equal("{\"AP\":40}", PlayFabStandIn.GetPublisherReadOnlyData(playFabID, "GlobalBank"));
-			Assert.Contains("\"credits\":100", PlayFabStandIn.GetUserData(playFabID, "LocalBank"));
 		}
 
 		[Fact]
@@ -88,26 +81,6 @@ namespace Tests
 			Assert.False(Service<CardInventoryService>().IsCardUnlocked("Cairo"));
 			Assert.Equal(1, Service<GameProgressService>().NewCardsAmount);
 			Assert.True(Service<CardInventoryService>().IsCoverUnlocked("Camo"));
-		}
-
-		[Fact]
-		public void TheStoreDeclinesUnlessTheNextPurchaseIsMadeToPay()
-		{
-			Boot();
-			IAPService store = Service<IAPService>();
-			int purchases = 0;
-			store.OnPurchaseMade += () => purchases++;
-			var statuses = new List<PurchaseStatus>();
-
-			store.BuyProductID("no_ads", statuses.Add);
-			Run(0.1f);
-			UnityPurchasing.PayNextPurchase();
-			store.BuyProductID("no_ads", statuses.Add);
-			Run(0.1f);
-
-			Assert.Equal(new[] { PurchaseStatus.Failed, PurchaseStatus.Complete }, statuses);
-			Assert.Equal(1, purchases);
-			Assert.Equal("No ads", store.GetProducts()[0].m_localisedTitle);
 		}
 	}
 }

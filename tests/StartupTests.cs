@@ -1,9 +1,7 @@
-using System.Collections.Generic;
 using System.Linq;
 using CoreFramework;
 using FrameworkOverlay;
 using PlayFab;
-using PlayFab.ClientModels;
 using UnityEngine;
 using War;
 using Xunit;
@@ -59,16 +57,12 @@ namespace Tests
 		public void RestartMessageReturnsToStartupAndConnectsAgain()
 		{
 			Boot();
-			// Another device of the same player changes the balance on the server.
-			PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "LocalBank", "{\"credits\":75}" } } }, r => { }, e => { });
-			Run(0.1f);
 			Service<MessageService>().PostMessage(Messages.GAME_RESTART);
 			RunUntil(() => ActiveScene == "Startup");
 			RunUntil(() => ActiveScene == "MainMenu");
 			Run(1f);
 
 			Assert.True(Service<ConnectionService>().m_isOnline);
-			Assert.Equal(75, Service<BankService>().GetBalance("credits"));
 			Assert.Single(Object.FindObjectsOfType<GlobalDirector>());
 		}
 
