@@ -12,14 +12,14 @@ namespace FrameworkOverlay
   {
     [SerializeField] private Transform m_friendsHolder = null;
 
-    private List<string> m_friendIDs = new List<string>();
+    private List<KeyValuePair<string, ProfileData>> m_friends = new List<KeyValuePair<string, ProfileData>>();
 
-    public event Action<string> OnFriendPressed = null;
+    public event Action<string, ProfileData> OnFriendPressed = null;
 
     public void RefreshFriends(Dictionary<string, ProfileData> friends)
     {
       m_friendsHolder.DestroyChildren();
-      m_friendIDs = friends.Keys.ToList();
+      m_friends = friends.ToList();
       foreach (KeyValuePair<string, ProfileData> friend in friends)
       {
         var row = new GameObject(friend.Key, typeof(TextMeshProUGUI));
@@ -31,7 +31,7 @@ namespace FrameworkOverlay
     /// <summary>A tap on the friend at that row.</summary>
     public void OnFriendTapped(int row)
     {
-      OnFriendPressed.SafeInvoke(m_friendIDs[row]);
+      OnFriendPressed.SafeInvoke(m_friends[row].Key, m_friends[row].Value);
     }
   }
 }

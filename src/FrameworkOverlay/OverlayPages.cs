@@ -193,7 +193,6 @@ public sealed class GameDetailPageController : PageController
 public sealed class FriendsPageController : PageController
 {
     readonly FriendsPageView m_friendsPageView;
-    Dictionary<string, ProfileData> m_friends = new Dictionary<string, ProfileData>();
 
     public FriendsPageController(LocalDirector localDirector, PageView pageView) : base(localDirector, pageView)
     {
@@ -205,16 +204,15 @@ public sealed class FriendsPageController : PageController
     {
         GlobalDirector.Service<FriendsService>().RetrieveFriends(friends =>
         {
-            m_friends = friends;
             m_friendsPageView.RefreshFriends(friends);
             callback.SafeInvoke();
         });
     }
 
     // The overlay closes on the challenge, and the lobby under it searches for the friend's room.
-    void OnFriendSelected(string friendID)
+    void OnFriendSelected(string friendID, ProfileData profile)
     {
-        GlobalDirector.Service<MultiplayerService>().ChallengeFriend(friendID, m_friends[friendID]);
+        GlobalDirector.Service<MultiplayerService>().ChallengeFriend(friendID, profile);
         m_overlayDirector.OnExitOverlay();
     }
 }

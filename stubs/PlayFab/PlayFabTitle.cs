@@ -140,7 +140,8 @@ namespace PlayFab
 		/// <summary>Writes the title to its file, after a change.</summary>
 		internal static void Save()
 		{
-			File.WriteAllText(Path.Combine(UnityEngine.Application.persistentDataPath, k_fileName), JsonSerializer.Serialize(Title, k_fileOptions));
+			string json = JsonSerializer.Serialize(Title, k_fileOptions);
+			File.WriteAllText(s_loadedFrom, json);
 		}
 
 		internal static Account FindById(string playFabId)
