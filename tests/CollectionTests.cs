@@ -127,6 +127,20 @@ namespace Tests
 			Run(2f);
 			Assert.True(Service<CardInventoryService>().IsCardUnlocked("Yukon"));
 			Assert.Contains("Yukon", Texts());
+			Press("Yukon/RewardItemView.OnCoverTapped");
+			Run(1f);
+			Press("RewardsView.OnConfirmPressed");
+			RunUntil(() => SceneManager.sceneCount == 1);
+
+			// A reward flipped as soon as it has appeared keeps its holder: the next one takes the other, and the third waits.
+			RewardsLocalDirector.s_rewards = levels.GetItem("Level_1").m_rewards;
+			Service<SceneService>().LoadSceneAdditively("Rewards");
+			RunUntil(() => Object.FindObjectsOfType<RewardItemView>().Any(reward => reward.name == "Cairo" && reward.transform.parent != null));
+			EngineLoop.RunFrame();
+			Press("Cairo/RewardItemView.OnCoverTapped");
+			Run(2f);
+			Assert.Equal("RewardHolder1", Named<RewardItemView>("Dublin").transform.parent.name);
+			Assert.Null(Named<RewardItemView>("credits").transform.parent);
 		}
 
 		[Fact]

@@ -320,6 +320,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void OpponentLeavingBeforeItCorrectsAWrongCardStillEndsTheMatch()
+		{
+			EnterLobby();
+			MeetRemotePlayer();
+			RunUntilState("Playing");
+			Drop(true);
+			RunUntilState("Waiting");
+			var room = JsonUtility.FromJson<ServerRoomData>(Sent("OnRoomData").Single());
+			RemotePlaces(new[] { "Yukon", "Iceland", "Chile" }.Except(room.m_excludedCards).First(), false, false);
+			Run(3f);
+			PhotonStandIn.RemoveRemotePlayer();
+			RunUntil(() => TurnText == "Rival left the game");
+			// The wrong card went back: three cards left against four.
+			RunUntilState("Winning");
+			Assert.Equal(4, View.OpponentInfoView.GetCounterAmount());
+		}
+
+		[Fact]
 		public void FriendSearchWithNoRoomOffersTheFriendsPageAndAFailedConnectionShowsAnError()
 		{
 			EnterLobby();
@@ -346,6 +364,14 @@ namespace Tests
 			// Idle again: a random search starts.
 			Press("LobbyView.OnRandomPressed");
 			Assert.True(IsShown("searchObject"));
+
+			// Once the lobby is left, a friend challenge no longer drives it.
+			Press("LobbyView.OnCancelPressed");
+			Input.SimulateKeyDown(KeyCode.Escape);
+			RunUntil(() => ActiveScene == "MainMenu");
+			Service<MultiplayerService>().ChallengeFriend("F1", null);
+			Run(2f);
+			Assert.Null(PhotonNetwork.room);
 		}
 
 		[Fact]

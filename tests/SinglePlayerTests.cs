@@ -295,7 +295,12 @@ namespace Tests
 			RunUntil(() => ActiveScene == "Level_SP");
 			StartPlaying();
 			Assert.Equal(1, Lives);
+			// The intro ends on the empty slot after the last card, at the row's right end.
+			Assert.Equal(1f, Field<UnityEngine.UI.ScrollRect>(Find<PlacedCardsView>(), "m_scrollRect").horizontalNormalizedPosition);
 
+			// Each drag reports one move, for the hand's top card as for the saved card put back on top.
+			int moves = 0;
+			Find<PlayerHandView>().OnCardMoved += card => moves++;
 			foreach ((int slot, string feedback) in new[] { (0, "So close! One slot off."), (3, "So close! One slot off."), (4, "Not quite! Two slots off."), (5, "Wrong place!") })
 			{
 				Place(slot);
@@ -308,6 +313,7 @@ namespace Tests
 			Place(1);
 			Assert.Contains("Well placed!", Texts());
 			Assert.Equal(new[] { "Dublin", "Oslo", "Cairo", "Lisbon", "Sydney", "Austin" }, Row());
+			Assert.Equal(5, moves);
 		}
 
 		[Fact]

@@ -44,12 +44,14 @@ namespace FrameworkOverlay
       }
       else
       {
-        // This handler is never removed, and it fires on every later refresh triggered by a
-        // reconnect, which calls Initialise again each time.
-        m_achievementService.OnAchievementsUpdated += () =>
+        // The handler removes itself, so a later refresh does not initialise the page again.
+        System.Action onAchievementsUpdated = null;
+        onAchievementsUpdated = () =>
         {
+          m_achievementService.OnAchievementsUpdated -= onAchievementsUpdated;
           m_achievementsPageView.Initialise(callback);
         };
+        m_achievementService.OnAchievementsUpdated += onAchievementsUpdated;
       }
     }
 

@@ -32,9 +32,10 @@ namespace War
 		/// <param name="amount">The amount to display.</param>
 		public void Initialise(int amount)
 		{
-			// Destroys the child objects but leaves the amount and the image list as they were, so
-			// initialising again counts on from the old values.
+			// Starts over from no counters, so initialising again shows exactly the amount.
 			m_counterHolder.DestroyChildren();
+			m_amount = 0;
+			m_counters.Clear();
 
 			for (int i = 0; i < amount; i++)
 			{

@@ -69,6 +69,7 @@ namespace War
 
             m_lobbyView.OnChallengeFriend -= OnChallengeFriend;
             m_lobbyView.OnChallengeRandom -= OnChallengeRandom;
+            m_multiplayerService.OnFriendChallenged -= OnFriendChallenged;
 
             // Leaves any room and drops back to offline mode if the scene closes mid search.
             m_photonConnection.CancelConnection();

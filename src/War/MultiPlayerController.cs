@@ -421,14 +421,15 @@ namespace War
 			{
 				TimeSpan timeLeft = GetTimeLeft(m_turnStartTime, m_maxTurnTime);
 				m_multiPlayerView.SetTimer (timeLeft);
+			}
 
-				// A forced end while waiting closes the opponent turn so Playing starts and its
-				// CheckEndGame moves to EndingGame.
-				if (m_forceEndGame) 
-				{
-					m_showTimer = false;
-					OnOpponentTurnEnded ();
-				}
+			// A forced end while waiting, or while the opponent's wrong card waits for its
+			// correction, closes the opponent turn so Playing starts and its CheckEndGame moves to
+			// EndingGame.
+			if (m_forceEndGame && (m_showTimer || m_mistaking)) 
+			{
+				m_showTimer = false;
+				OnOpponentTurnEnded ();
 			}
 		}
 

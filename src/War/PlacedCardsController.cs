@@ -210,7 +210,7 @@ namespace War
             }
 
             // Finally focuses the empty slot after the last card, where the next card goes.
-            m_placedCardsView.FocusOnSlot(m_placedCards.Count);
+            m_placedCardsView.FocusOnSlot(m_placedCards.Count * 2);
             yield return new WaitForSeconds(k_staggerFlipTime);
 
             callback.SafeInvoke();

@@ -174,8 +174,11 @@ namespace War
             // tween then brings it to local zero.
             m_topCard.transform.SetParent(m_topCardHolder);
 
-            // Cards added through AddCardImmediate already have these handlers, so promoting one
-            // of them subscribes it twice.
+            // Cards added through AddCardImmediate already have these handlers, so they are removed
+            // first to keep one subscription.
+            m_topCard.OnStartMoving -= OnStartMoved;
+            m_topCard.OnMoving -= OnMoved;
+            m_topCard.OnEndMoving -= OnDropped;
             m_topCard.OnStartMoving += OnStartMoved;
             m_topCard.OnMoving += OnMoved;
             m_topCard.OnEndMoving += OnDropped;

@@ -64,8 +64,9 @@ namespace War
         public bool TryAddReward(RewardItemView rewardView, Action callback)
         {
             var success = false;
-            // Succeeds only while a free holder slot remains.
-            if (m_rewardsShown.Count < m_rewardHolders.Count)
+            // Succeeds only while a free holder slot remains; flipped rewards keep their holders
+            // until the batch is cleared.
+            if (m_rewardsShown.Count + m_rewardsToRemove.Count < m_rewardHolders.Count)
             {
                 AttachNewReward(rewardView, callback);
                 success = true;
@@ -117,9 +118,9 @@ namespace War
         {
             m_audioService.PlaySFX(AudioIdentifiers.k_newReward);
             m_rewardsShown.Add(rewardView);
-            // The new reward goes into the holder at the index of its position among the shown
-            // rewards, keeping its local layout.
-            rewardView.transform.SetParent(m_rewardHolders[m_rewardsShown.Count - 1], false);
+            // The new reward goes into the holder after the batch's shown and flipped rewards,
+            // keeping its local layout.
+            rewardView.transform.SetParent(m_rewardHolders[m_rewardsShown.Count + m_rewardsToRemove.Count - 1], false);
 
             rewardView.PlayAppear(() =>
             {
