@@ -159,7 +159,7 @@ namespace Tests
 			RunUntil(() => ActiveScene == "Level_MP");
 			RunUntilState("Playing");
 			var aiPlayers = Service<MetadataService>().GetLoader<AIPlayerData>();
-			Assert.Contains(View.OpponentInfoView.GetName(), Enumerable.Range(0, 99).Select(n => aiPlayers.GetItem("AI_" + n).m_displayName));
+			Assert.Contains(View.OpponentInfoView.GetName(), Enumerable.Range(0, 100).Select(n => aiPlayers.GetItem("AI_" + n).m_displayName));
 		}
 
 		[Fact]

@@ -49,6 +49,7 @@ namespace FrameworkOverlay
     private void OnDestroy()
     {
       m_anchorTween.Stop(false);
+      m_alphaTween.Stop(false);
     }
 
     public void Initialise(Action callback)
@@ -56,7 +57,7 @@ namespace FrameworkOverlay
       m_currencyPanel.Initialise();
 
       m_conversionEnabled = GameSettings.Instance().APConversionEnabled;
-      // Duration is unused here; the tweens always take k_tweenDuration.
+      // A zero duration sets the layout at once.
       UpdateCurrency(m_conversionEnabled, 0, 0f);
 
       if (!m_conversionEnabled)
@@ -110,11 +111,14 @@ namespace FrameworkOverlay
 
         achievementGroup.RefreshAchievements(gameAchievements);
 
-        // Groups are hidden but never shown again, so a game that later gains achievements needs
-        // CreateAchievementGroups to run again.
+        // A game's group shows only while it has achievements.
         if (gameAchievements.Count == 0)
         {
           achievementGroup.gameObject.SetActive(false);
+        }
+        else
+        {
+          achievementGroup.gameObject.SetActive(true);
         }
       }
     }
@@ -151,10 +155,10 @@ namespace FrameworkOverlay
         Vector2 anchor = new Vector2(m_scrollableGroups.anchorMax.x, anchorEnd);
 
         m_anchorTween.Stop(false);
-        m_anchorTween = m_scrollableGroups.DOAnchorMax(anchor, k_tweenDuration);
+        m_anchorTween = m_scrollableGroups.DOAnchorMax(anchor, duration);
 
         m_alphaTween.Stop(false);
-        m_alphaTween = DOTween.To(() => m_conversionPanelCanvasGroup.alpha, (value) => m_conversionPanelCanvasGroup.alpha = value, alphaEnd, k_tweenDuration).OnComplete(() =>
+        m_alphaTween = DOTween.To(() => m_conversionPanelCanvasGroup.alpha, (value) => m_conversionPanelCanvasGroup.alpha = value, alphaEnd, duration).OnComplete(() =>
         {
           // Deactivated only when the fade ends, so the fade-out stays visible; showConversion
           // here is the value after the override above.

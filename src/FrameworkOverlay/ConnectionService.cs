@@ -323,6 +323,7 @@ namespace FrameworkOverlay
                     case LoginAccountResult.ExistingAccount:
                         {
                             m_loggedIn = true;
+                            m_facebookAttempts = 0;
                             // Server time listening only starts after a successful login, and
                             // OnConnectionChanged feeds m_serverTimeOnline from it.
                             m_serverTimeService.StartListening();

@@ -73,8 +73,9 @@ namespace FrameworkOverlay
       int convertedAmount = Mathf.FloorToInt(m_amountToConvert * m_conversionRate);
 
       // Below a rate of 1, the amount is rounded down to the cost of whole converted units: 10
-      // points at 0.25 gives 2 units, which snaps to 8 points. A rate of 0 divides by zero here.
-      if (m_conversionRate < 1)
+      // points at 0.25 gives 2 units, which snaps to 8 points. A rate of 0 (not yet retrieved)
+      // leaves the amount as chosen.
+      if (m_conversionRate > 0 && m_conversionRate < 1)
       {
         m_amountToConvert = Mathf.FloorToInt(convertedAmount / m_conversionRate);
       }

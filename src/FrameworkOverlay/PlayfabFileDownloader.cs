@@ -94,17 +94,19 @@ namespace FrameworkOverlay
 			m_webRequestService.RequestText(fileData.DownloadUrl, fileData.Checksum.Replace("\"", string.Empty),
 			(string stringData) => {
 				// Parse failures are caught and sent to the error callback, so a bad file does not
-				// throw out of the request callback.
+				// throw out of the request callback; the success callback runs outside the catch.
+				Dictionary<string, object> valuePair;
 				try
 				{
-					Dictionary<string, object> valuePair = JsonWrapper.AsDictionary(JsonWrapper.Deserialize(stringData), true);
-					m_downloadSuccessCallback.SafeInvoke(valuePair);
+					valuePair = JsonWrapper.AsDictionary(JsonWrapper.Deserialize(stringData), true);
 				}
 				catch(Exception e)
 				{
 					Debug.LogError(e.Message);
 					m_downloadErrorCallback.SafeInvoke();
+					return;
 				}
+				m_downloadSuccessCallback.SafeInvoke(valuePair);
 			},
 			() => { 
 				Debug.LogError("GetActualFile - RequestText didn't work - " + m_fileName);

@@ -18,7 +18,7 @@ namespace War
 		/// </summary>
 		public AIPlayerData GetRandomAIPlayer()
 		{
-			int id = UnityEngine.Random.Range(0, k_playersAmount - 1);
+			int id = UnityEngine.Random.Range(0, k_playersAmount);
 			string aiPlayerID = string.Format(k_playerIDFormat, id);
 			return GetItem(aiPlayerID);
 		}

@@ -127,7 +127,7 @@ namespace War
 				SinglePlayerControllerFSM.State.Introducing,
 				StartIntroducingState,
 				null,
-				null
+				EndIntroducingState
 			);
 
 			m_fsm.AddStateBinding<SinglePlayerControllerFSM.State>
@@ -293,10 +293,6 @@ namespace War
 			m_fsm.ExecuteAction<SinglePlayerControllerFSM.Action>(SinglePlayerControllerFSM.Action.Play);
 		}
 
-		/// <summary>
-		/// EndIntroducingState is never bound in the constructor, so these handlers stay subscribed
-		/// after Introducing ends.
-		/// </summary>
 		void EndIntroducingState()
 		{
 			m_placedCardsController.OnReady -= OnPlacedCardsReady;
