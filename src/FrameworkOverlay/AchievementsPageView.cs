@@ -112,14 +112,7 @@ namespace FrameworkOverlay
         achievementGroup.RefreshAchievements(gameAchievements);
 
         // A game's group shows only while it has achievements.
-        if (gameAchievements.Count == 0)
-        {
-          achievementGroup.gameObject.SetActive(false);
-        }
-        else
-        {
-          achievementGroup.gameObject.SetActive(true);
-        }
+        achievementGroup.gameObject.SetActive(gameAchievements.Count > 0);
       }
     }
 
