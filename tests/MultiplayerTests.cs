@@ -440,7 +440,7 @@ namespace Tests
 			RunUntil(() => TurnText == "Time is up!");
 			RunUntilState("Losing");
 			// Seven turns have passed, but the player's own timeouts earn nothing.
-			Assert.Equal(7, Field<int>(Match, "m_turnPassed"));
+			Assert.Equal(7, Field<int>(Match, "m_turnsPassed"));
 			Assert.Equal(4, Hand.Count);
 			Tap();
 			RunUntil(() => IsShown("goBackButton"));

@@ -38,7 +38,7 @@ namespace War
             return allCards;
         }
 
-        public List<CardData> GetCardsWithDiseaseType(CardType type)
+        public List<CardData> GetCardsWithCardType(CardType type)
         {
             List<CardData> allCards = GetAllItems();
             return allCards.FindAll((card) => 

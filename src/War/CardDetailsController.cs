@@ -31,12 +31,12 @@ namespace War
         private bool m_showStats = true;
 
 
-        public CardDetailsController(LocalDirector localDirector, CardDetailsView cardDetailsView, string cardID, bool showStats, SortDataType triviaData) : base(localDirector, cardDetailsView) 
+        public CardDetailsController(LocalDirector localDirector, CardDetailsView cardDetailsView, string cardID, bool showStats, SortDataType triviaSortData) : base(localDirector, cardDetailsView) 
 		{
             m_cardDetailsView = cardDetailsView;
             m_cardID = cardID;
             m_showStats = showStats;
-            m_triviaSortData = triviaData;
+            m_triviaSortData = triviaSortData;
             m_tutorialService = GlobalDirector.Service<TutorialService>();
             m_cardInventory = GlobalDirector.Service<CardInventoryService>();
             m_cardFactory = localDirector.GetFactory<CardFactory>();

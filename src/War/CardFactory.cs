@@ -132,17 +132,13 @@ namespace War
             return cardController;
         }
 
-        /// <summary>
-        /// The type parameter named CardType hides the CardType enum inside this method. It is
-        /// constrained to CardView subclasses.
-        /// </summary>
-        private CardType CreateCardView<CardType>(string prefabPath, CardData cardData) where CardType : CardView
+        private TView CreateCardView<TView>(string prefabPath, CardData cardData) where TView : CardView
         {
             var go = ResourceUtils.LoadAndInstantiateGameObject(prefabPath);
             go.name = cardData.m_id;
             // GetComponent looks only at the root object, unlike the cover builders, which search
             // children.
-            CardType view = go.GetComponent<CardType>();
+            TView view = go.GetComponent<TView>();
 
             // The view is initialised here, before the controller passes data to it.
             view.Initialise();

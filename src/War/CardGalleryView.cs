@@ -142,11 +142,11 @@ namespace War
                         string value = m_cardData.GetTextValue(dataType);
                         // The header key is "Question_" plus the enum name, for example
                         // Question_Speed.
-                        string questionKey = localisationService.GetGameText(string.Format(k_questionTextFormat, dataType.ToString()));
+                        string headerText = localisationService.GetGameText(string.Format(k_questionTextFormat, dataType.ToString()));
 
                         var go = ResourceUtils.InstantiateGameObject(m_statPrefab, m_statsHolder);
                         var statText = go.GetComponent<StatText>();
-                        statText.SetHeader(questionKey);
+                        statText.SetHeader(headerText);
                         statText.SetValue(value);
                     }
                 }

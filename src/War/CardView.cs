@@ -64,7 +64,7 @@ namespace War
 		private StateComponent m_stateComponent = null;
 
 		protected AudioService m_audioService;
-		protected string m_cardName = string.Empty;
+		protected string m_cardID = string.Empty;
 		protected CardData m_cardData = null;
 
 		private Sequence m_flipSequence;
@@ -120,8 +120,8 @@ namespace War
 		public void Initialise(CardData cardData, string displayName)
 		{
 			m_cardData = cardData;
-			// The card identifier is kept as the card name, separate from the displayed name.
-			m_cardName = m_cardData.m_id;
+			// The card identifier is kept separate from the displayed name.
+			m_cardID = m_cardData.m_id;
 			m_name.SafeText(displayName);
 		}
 

@@ -88,23 +88,23 @@ namespace War
                 if (transform.parent != null)
                 {
                     RectTransform parent = (RectTransform)transform.parent;
-                    Vector2 parentSize = m_originalSize;
+                    Vector2 fittedSize = m_originalSize;
 
-                    Vector2 desiredSize = parent.rect.size;
+                    Vector2 parentSize = parent.rect.size;
 
-                    if (desiredSize != Vector2.zero)
+                    if (parentSize != Vector2.zero)
                     {
                         // Fit by height first, then by width if that overflows. Example: original
                         // 100x50 (ratio 2), parent 300x100 gives 200x100 and scale 2; parent
                         // 150x100 gives 300 wide, which is too wide, so it falls back to 150x75
                         // and scale 1.5.
-                        parentSize = new Vector2(desiredSize.y * m_aspectRatio, desiredSize.y);
-                        if (parentSize.x > desiredSize.x)
+                        fittedSize = new Vector2(parentSize.y * m_aspectRatio, parentSize.y);
+                        if (fittedSize.x > parentSize.x)
                         {
-                            parentSize = new Vector2(desiredSize.x, desiredSize.y / m_aspectRatio);
+                            fittedSize = new Vector2(parentSize.x, parentSize.y / m_aspectRatio);
                         }
 
-                        Vector2 scale = parentSize / m_originalSize;
+                        Vector2 scale = fittedSize / m_originalSize;
                         float scaleFactor = Mathf.Min(scale.x, scale.y) * m_fillingPercentage;
 
                         m_rectTransform.localScale = Vector2.one * scaleFactor;

@@ -28,7 +28,7 @@ namespace War
 		/// Owned cards created before the loading callback fires. Only these get the staggered
 		/// flip-to-front; later cards appear without it.
 		/// </summary>
-		private List<CardView> m_cardToReveal = new List<CardView>();
+		private List<CardView> m_cardsToReveal = new List<CardView>();
 		private List<string> m_cardsOwned = new List<string>();
 		private Dictionary<CardView, CardGalleryController> m_cardControllers = new Dictionary<CardView, CardGalleryController>();
 		private bool m_allCardsCreated;
@@ -120,7 +120,7 @@ namespace War
 
 					if (!callbackTriggered)
 					{
-						m_cardToReveal.Add(cardController.m_cardView);
+						m_cardsToReveal.Add(cardController.m_cardView);
 						// The check runs before the count goes up, so the callback fires on the
 						// 13th owned card when amount is 12. With exactly 12 owned it fires only
 						// after the loop.
@@ -218,7 +218,7 @@ namespace War
 
 		private IEnumerator StaggerCardReveals()
 		{
-			foreach (CardView cardView in m_cardToReveal)
+			foreach (CardView cardView in m_cardsToReveal)
 			{
 				cardView.ShowFront(null);
 				yield return new WaitForSeconds(0.1f);

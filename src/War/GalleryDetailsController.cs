@@ -78,7 +78,7 @@ namespace War
 				GalleryDetailsLocalDirector.s_centeredCardID = string.Empty;
 			}
 
-			int firstIndex = 0;
+			int insertIndex = 0;
 			List<CardData> cardDatas = m_cardDataLoader.GetSortedCards();
 			foreach (CardData cardData in cardDatas)
 			{
@@ -100,18 +100,18 @@ namespace War
 					m_cardControllers.Add(cardController.m_cardView, cardController);
 					m_galleryDetailsView.AddCard(cardController.m_cardView);
 					m_cardsToLoad.Reverse();
-					firstIndex = 1; 
+					insertIndex = 1; 
 				}
-				else if (firstIndex == 0 || firstIndex > m_cardsToLoad.Count - 1)
+				else if (insertIndex == 0 || insertIndex > m_cardsToLoad.Count - 1)
 				{
 					m_cardsToLoad.Add(cardID);
 				}
 				else
 				{
-					m_cardsToLoad.Insert(firstIndex, cardID);
+					m_cardsToLoad.Insert(insertIndex, cardID);
 					// Skips past the card just inserted and the earlier card that follows it,
 					// keeping the before/after alternation.
-					firstIndex += 2;
+					insertIndex += 2;
 				}
 			}
 

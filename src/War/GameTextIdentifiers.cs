@@ -54,7 +54,7 @@ namespace War
         
         public const string k_outOfPowerupHeader = "OutOfPowerupHeader";
         public const string k_cancelPowerupButton = "CancelPowerupButton";
-        public const string k_WatchPowerupVideoBody = "WatchPowerupVideoBody";
+        public const string k_watchPowerupVideoBody = "WatchPowerupVideoBody";
         public const string k_watchButton = "WatchButton";
         public const string k_purchasePowerupBody = "PurchasePowerupBody";
         public const string k_purchasePowerupButton = "PurchasePowerupButton";

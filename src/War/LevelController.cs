@@ -119,8 +119,8 @@ namespace War
             // Questions measured against a reference card show that card's localised name.
             if (m_referencePoint != null)
             {
-                string referencePoint = m_localisationService.GetText("Names", m_referencePoint.m_id);
-                m_levelView.SetQuestion(questionType, referencePoint);
+                string referenceName = m_localisationService.GetText("Names", m_referencePoint.m_id);
+                m_levelView.SetQuestion(questionType, referenceName);
             }
             else
             {

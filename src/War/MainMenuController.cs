@@ -50,7 +50,7 @@ namespace War
 		/// animation instead.
 		/// </summary>
 		static bool s_playedIntro = false;
-		bool m_praticeEnabled = false;
+		bool m_practiceEnabled = false;
 		bool m_multiplayerEnabled = false;
 
 		public MainMenuController(LocalDirector localDirector, MainMenuView mainView) : base(localDirector)
@@ -144,7 +144,7 @@ namespace War
 			m_audioService.PlaySFX(AudioIdentifiers.k_buttonPressed);
 			// When a mode is locked, the press shows how many cards it needs instead of opening
 			// it.
-			if (m_praticeEnabled)
+			if (m_practiceEnabled)
 			{
 				SinglePlayerLocalDirector.s_exitSceneID = SceneIdentifiers.k_mainMenu;
 				SinglePlayerLocalDirector.s_random = true;
@@ -251,8 +251,8 @@ namespace War
 			m_mainMenuView.ShowShop(m_gameProgressService.TutorialDone);
 			m_mainMenuView.ShowGallery(m_gameProgressService.TutorialDone);
 
-			m_praticeEnabled = m_gameProgressService.UnlockedCardsAmount >= k_practiceModeMinCards;
-			m_mainMenuView.SetPracticeEnabled(m_praticeEnabled);
+			m_practiceEnabled = m_gameProgressService.UnlockedCardsAmount >= k_practiceModeMinCards;
+			m_mainMenuView.SetPracticeEnabled(m_practiceEnabled);
 
 			m_multiplayerEnabled = m_gameProgressService.UnlockedCardsAmount >= k_multiplayerModeMinCards;
 			m_mainMenuView.SetMultiplayerEnabled(m_multiplayerEnabled);

@@ -27,8 +27,8 @@ namespace War
 		private DateTime m_turnStartTime = DateTime.MinValue;
 		private TimeSpan m_maxTurnTime = TimeSpan.Zero;
 		private TimeSpan m_maxMistakeTime = TimeSpan.Zero;
-		private int m_turnPassed;
-		private int m_turnTimedOut;
+		private int m_turnsPassed;
+		private int m_turnsTimedOut;
 		private bool m_endGameRequested;
 		private bool m_giveRewards;
 		private bool m_forceEndGame;
@@ -207,30 +207,28 @@ namespace War
 
 			if (PhotonNetwork.isMasterClient) 
 			{
-				// placedIds also collects the master's hand and reference card and is sent as the
-				// excluded list, while excludedIds holds only the row cards; the non-master reads
-				// them in that swapped order.
-				var placedIds = new List<string>();
+				// The excluded list also holds the master's hand and reference card.
 				var excludedIds = new List<string>();
+				var placedIds = new List<string>();
 
 				foreach(CardData card in placedCards)
 				{
-					placedIds.Add(card.m_id);
 					excludedIds.Add(card.m_id);
+					placedIds.Add(card.m_id);
 				}
 				foreach(CardData card in handCards)
 				{
-					placedIds.Add(card.m_id);
+					excludedIds.Add(card.m_id);
 				}
 
 				string referenceID = string.Empty;
 				if(m_referencePoint != null)
 				{
 					referenceID = m_referencePoint.m_id;
-					placedIds.Add(m_referencePoint.m_id);
+					excludedIds.Add(m_referencePoint.m_id);
 				}
 
-				m_multiPlayerPeer.SendRoomData (m_questionType, excludedIds, placedIds, referenceID);
+				m_multiPlayerPeer.SendRoomData (m_questionType, placedIds, excludedIds, referenceID);
 			}
 
 			m_profileService.RetrieveAccountInfo ((profileData) => 
@@ -302,8 +300,8 @@ namespace War
 		#region Waiting State
 		private void StartWaitingState()
 		{
-			// Waiting counts as a turn too, so m_turnPassed adds both players' turns.
-			m_turnPassed++;
+			// Waiting counts as a turn too, so m_turnsPassed adds both players' turns.
+			m_turnsPassed++;
 			m_turnStartTime = DateTime.Now;
 			m_multiPlayerView.HideTimer ();
 			m_showTimer = false;
@@ -445,7 +443,7 @@ namespace War
 		#region Playing State
 		private void StartPlayingState()
 		{
-			m_turnPassed++;
+			m_turnsPassed++;
 			m_multiPlayerView.HideTimer ();
 			m_turnStartTime = DateTime.Now;
 
@@ -506,11 +504,11 @@ namespace War
 			{
 				m_multiPlayerView.ShowTimeOut(null);
 				m_playerHandController.m_playerHandView.ReturnDraggedCard(null);
-				m_turnTimedOut++;
+				m_turnsTimedOut++;
 
 				// A fourth consecutive timeout (count goes above 3) ends the match for both sides;
 				// any successful placement resets the count in StartPlacingState.
-				if (m_turnTimedOut > 3) 
+				if (m_turnsTimedOut > 3) 
 				{
 					m_timedOut = true;
 					m_multiPlayerPeer.TriggerEndGame ();
@@ -544,7 +542,7 @@ namespace War
 		{
 			// Placing a card, right or wrong, counts as an active turn and resets the timeout
 			// streak.
-			m_turnTimedOut = 0;
+			m_turnsTimedOut = 0;
 			m_multiPlayerView.HideTurnText (null);
 			
 			CardPlacement placementInfo = CheckCardPlacement(m_placedCard);
@@ -694,31 +692,31 @@ namespace War
 
 			// Rewards are withheld after our own timeout; otherwise they need an emptied hand on
 			// either side or more than m_minTurnForRewards turns, counting both players' turns
-			// since Playing and Waiting each increment m_turnPassed.
+			// since Playing and Waiting each increment m_turnsPassed.
 			m_giveRewards = !m_timedOut && 
-				(playerCardAmount == 0 || opponentCardAmount == 0 || m_turnPassed > m_settingsService.m_minTurnForRewards);
+				(playerCardAmount == 0 || opponentCardAmount == 0 || m_turnsPassed > m_settingsService.m_minTurnForRewards);
 
 			int currencyAmount = 0;
 			string metricResult = string.Empty;
-			MultiPlayerControllerFSM.Action nextState = MultiPlayerControllerFSM.Action.Draw;
+			MultiPlayerControllerFSM.Action nextAction = MultiPlayerControllerFSM.Action.Draw;
 			// Fewer cards left means a better result: e.g. 0 in hand against 1 opponent counter is
 			// a win, 2 against 2 is a draw.
 			if (playerCardAmount < opponentCardAmount)
 			{
 				currencyAmount = m_settingsService.m_multiplayerRewardWin;
-				nextState = MultiPlayerControllerFSM.Action.Win;
+				nextAction = MultiPlayerControllerFSM.Action.Win;
 				metricResult = "Win";
 			} 
 			else if(playerCardAmount == opponentCardAmount)
 			{
 				currencyAmount = m_settingsService.m_multiplayerRewardDraw;
-				nextState = MultiPlayerControllerFSM.Action.Draw;
+				nextAction = MultiPlayerControllerFSM.Action.Draw;
 				metricResult = "Draw";
 			} 
 			else
 			{
 				currencyAmount = m_settingsService.m_multiplayerRewardLose;
-				nextState = MultiPlayerControllerFSM.Action.Lose;
+				nextAction = MultiPlayerControllerFSM.Action.Lose;
 				metricResult = "Lose";
 			}
 
@@ -742,7 +740,7 @@ namespace War
 				m_metricsService.LogEvent("Multiplayer", "End", "PlayerLeft");
 				m_multiPlayerView.ShowDisconnected(()=>
 				{
-					m_fsm.ExecuteAction<MultiPlayerControllerFSM.Action> (nextState);
+					m_fsm.ExecuteAction<MultiPlayerControllerFSM.Action> (nextAction);
 				});
 			}
 			else if(m_opponentLeft)
@@ -750,7 +748,7 @@ namespace War
 				m_metricsService.LogEvent("Multiplayer", "End", "OpponentLeft");
 				m_multiPlayerView.ShowOpponentDisconnected(()=>
 				{
-					m_fsm.ExecuteAction<MultiPlayerControllerFSM.Action> (nextState);
+					m_fsm.ExecuteAction<MultiPlayerControllerFSM.Action> (nextAction);
 				});
 			}
 			else if(m_timedOut)
@@ -758,13 +756,13 @@ namespace War
 				m_metricsService.LogEvent("Multiplayer", "End", "TimedOut");
 				m_multiPlayerView.ShowTimeOut(()=>
 				{
-					m_fsm.ExecuteAction<MultiPlayerControllerFSM.Action> (nextState);
+					m_fsm.ExecuteAction<MultiPlayerControllerFSM.Action> (nextAction);
 				});
 			}
 			else
 			{
 				m_multiPlayerView.HideTurnText(null);
-				m_fsm.ExecuteAction<MultiPlayerControllerFSM.Action> (nextState);
+				m_fsm.ExecuteAction<MultiPlayerControllerFSM.Action> (nextAction);
 			}
 		}
 		#endregion

@@ -74,14 +74,14 @@ namespace War
             OnOpponentInitialised.SafeInvoke(playerInfo);
         }
 
-        public void SendRoomData(SortDataType question, List<string> placedCards, List<string> chosenCards, string reference)
+        public void SendRoomData(SortDataType question, List<string> placedCards, List<string> excludedCards, string reference)
         {
             ServerRoomData roomData = new ServerRoomData
             {
                 m_question = question,
                 m_reference = reference,
                 m_placedCards = placedCards,
-                m_excludedCards = chosenCards
+                m_excludedCards = excludedCards
             };
 
             string jsonData = JsonUtility.ToJson(roomData);

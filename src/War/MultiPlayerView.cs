@@ -33,20 +33,20 @@ namespace War
         /// </summary>
         public void SetTimer(TimeSpan time)
         {
-            var timerText = k_timer;
-            var timeSpan = Mathf.Max(Mathf.CeilToInt((float)time.TotalSeconds), 0);
+            var timerFormat = k_timer;
+            var seconds = Mathf.Max(Mathf.CeilToInt((float)time.TotalSeconds), 0);
             // Warning style at 5 seconds or less and also at exactly 10, giving a one-second flash
             // at the ten-second mark.
-            if (timeSpan <= 5 || timeSpan == 10)
+            if (seconds <= 5 || seconds == 10)
             {
-                timerText = k_timerWarning;
+                timerFormat = k_timerWarning;
                 m_timerText.rectTransform.localScale = Vector3.one * 1.1f;
             }
             else
             {
                 m_timerText.rectTransform.localScale = Vector3.one;
             }
-            m_timerText.SafeText(timerText, timeSpan);
+            m_timerText.SafeText(timerFormat, seconds);
         }
 
         public void HideTimer()

@@ -122,9 +122,9 @@ namespace War
 
         private void ShowConfirmButton()
         {
-            var cancelText = m_localisationService.GetGameText("ConfirmButton");
+            var confirmText = m_localisationService.GetGameText("ConfirmButton");
             m_rewardsView.OnConfirmed += OnExitRequested;
-            m_rewardsView.ShowConfirmButton(cancelText);
+            m_rewardsView.ShowConfirmButton(confirmText);
         }
 
         private void OnNextRequested()

@@ -619,9 +619,9 @@ namespace War
 			m_metricsService.LogProgressCompleteEvent("Level", m_levelData.m_id);
 
 			// Practice levels never count as perfect, even with no life lost.
-			bool won = !m_practice && m_extraCards.Count == m_startLives;
+			bool perfect = !m_practice && m_extraCards.Count == m_startLives;
 
-			if(won)
+			if(perfect)
 			{				
 				ShowPerfect( delegate()
 				{

@@ -21,11 +21,11 @@ namespace War
 		}
 
 		/// <summary>
-		/// The parameter is the value text, despite its name.
+		/// Sets the value text of the stat.
 		/// </summary>
-		public void SetValue(string header)
+		public void SetValue(string value)
 		{
-			m_value.SafeText(header);
+			m_value.SafeText(value);
 		}
 	}
 }

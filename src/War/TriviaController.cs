@@ -126,10 +126,10 @@ namespace War
         {
             m_availableTrivia.Clear();
 
-            string triviaID = GetTrivia(cardData, sortType);
-            if (triviaID != string.Empty)
+            string triviaText = GetTrivia(cardData, sortType);
+            if (triviaText != string.Empty)
             {
-                m_availableTrivia.Add(triviaID);
+                m_availableTrivia.Add(triviaText);
             }
 
             m_availableTrivia.AddRange(GetScienceTrivia(cardData));
