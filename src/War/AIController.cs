@@ -135,8 +135,8 @@ namespace War
 
 			// Takes up to four different cards; if the profile had fewer usable cards, the rest
 			// are filled from all cards.
-			m_cardsHand = cards.GetDistinctRandoms(4);
-			if (m_cardsHand.Count < 4)
+			m_cardsHand = cards.GetDistinctRandoms(MultiPlayerController.k_playerHandAmount);
+			if (m_cardsHand.Count < MultiPlayerController.k_playerHandAmount)
 			{
 				AddExtraCards();
 			}
@@ -273,8 +273,7 @@ namespace War
 				}
 			}
 
-			int randomIndex = indexes.GetRandom();
-			return randomIndex;
+			return indexes.GetRandom();
 		}
 
 		/// <summary>
@@ -312,7 +311,7 @@ namespace War
 			cards.Shuffle();
 			foreach (CardData card in cards)
 			{
-				if (m_cardsHand.Count >= 4)
+				if (m_cardsHand.Count >= MultiPlayerController.k_playerHandAmount)
 				{
 					break;
 				}

@@ -155,8 +155,7 @@ namespace War
             /// Only Initialising to Idling and Idling to Exiting are allowed, so there is no way
             /// back from Exiting.
             /// </summary>
-            public CardDetailsControllerFSM():
-            base()
+            public CardDetailsControllerFSM()
             {
 				AddTransitionInfo(Action.Idle, State.Initialising, State.Idling);
 				AddTransitionInfo(Action.Exit, State.Idling, State.Exiting);

@@ -25,7 +25,7 @@ namespace War
         protected override void OnCompleteInitialisation()
         {
             m_gameProgressService = GlobalDirector.Service<GameProgressService>();
-            m_cardDataLoader = GlobalDirector.Service<MetadataService>().GetLoader<CardData>() as CardDataLoader; ;
+            m_cardDataLoader = GlobalDirector.Service<MetadataService>().GetLoader<CardData>() as CardDataLoader;
         }
 
         /// <summary>
@@ -96,8 +96,7 @@ namespace War
 
         public CoverView CreateShopCover(CoverData coverData)
         {
-            var cover = CreateCover(k_coverShopPrefabPath, coverData);
-            return cover;
+            return CreateCover(k_coverShopPrefabPath, coverData);
         }
 
         /// <summary>

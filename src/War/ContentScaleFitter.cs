@@ -46,7 +46,7 @@ namespace War
 
         private void Update()
         {
-            if (m_requestScale == true)
+            if (m_requestScale)
             {
                 m_requestScale = false;
                 UpdateScale();
@@ -114,7 +114,7 @@ namespace War
                     }
                 }
 
-                if (success == false)
+                if (!success)
                 {
                     // Try again if transform.parent is not set. This might happen in the first couple
                     // of frames after instantiation.

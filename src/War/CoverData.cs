@@ -99,8 +99,7 @@ namespace War
 		{
 			return GetAllItems().FindAll((CoverData item) =>
 			{
-				bool purchasable = true;
-				return item.m_canBuy == purchasable;
+				return item.m_canBuy;
 			});
 		}
 	}

@@ -96,7 +96,7 @@ namespace War
 			
 			// Idle is entered once 12 owned cards exist, or after all cards if fewer are owned.
 			// The remaining cards keep being created while the player already browses.
-			m_coroutineCreate = GlobalDirector.ExecuteCoroutine(StaggerCreateCards(12, (() => { OnResourcesLoaded(); })));
+			m_coroutineCreate = GlobalDirector.ExecuteCoroutine(StaggerCreateCards(12, OnResourcesLoaded));
 		}
 		
 		private IEnumerator StaggerCreateCards(int amount, System.Action callback)
@@ -212,7 +212,6 @@ namespace War
 			else
 			{
 				m_galleryView.SnapToFirst(callback);
-				yield break;
 			}
 		}
 

@@ -56,8 +56,6 @@ namespace War
             m_popupService = GlobalDirector.Service<PopupService>();
             m_achievementService = GlobalDirector.Service<AchievementService>();
             m_localisationService = GlobalDirector.Service<LocalisationService>();
-            m_inputService = GlobalDirector.Service<CoreFramework.InputService>();
-            m_sceneService = GlobalDirector.Service<CoreFramework.SceneService>();
             m_attributionService = GlobalDirector.Service<AttributionService>();
             m_metricsService = GlobalDirector.Service<MetricsService>();
             m_gameProgressService = GlobalDirector.Service<GameProgressService>();
@@ -205,10 +203,9 @@ namespace War
         /// </summary>
         protected void ResolveAndAddCard(CardPlacement cardPlacement, Action<bool> callback)
         {
-            int placeCard = cardPlacement.m_index;
             m_placedCardsController.AddPlacedCard(cardPlacement.m_index, cardPlacement.m_cardController);
             cardPlacement.m_cardController.m_cardView.PlayHidden();
-            m_placedCardsController.FocusOnCard(placeCard, delegate
+            m_placedCardsController.FocusOnCard(cardPlacement.m_index, delegate
             {
                 cardPlacement.m_cardController.m_cardView.PlayAppear(delegate
                 {
@@ -219,9 +216,8 @@ namespace War
         
         protected void ResolvePlacedCardWithFeedback(CardPlacement cardPlacement, Action<bool> callback)
         {
-            int placeCard = cardPlacement.m_index;
             m_placedCardsController.AddPlacedCard(cardPlacement.m_index, cardPlacement.m_cardController);
-            m_placedCardsController.FocusOnCard(placeCard, delegate
+            m_placedCardsController.FocusOnCard(cardPlacement.m_index, delegate
             {
                 ResolvePlacedCard(cardPlacement, delegate(bool wellPlaced)
                {

@@ -61,7 +61,7 @@ namespace War
             m_index = GetLevelIndex(m_id);
             // Missing fields default to difficulty 1, the cost question and no reference card.
             m_difficulty = JsonWrapper.AsInt(JsonWrapper.GetValueOrDefault(dataDict, k_keyDifficulty, 1));
-            m_questionType = (SortDataType)JsonWrapper.AsEnum<SortDataType>(JsonWrapper.GetValueOrDefault(dataDict, k_keyQuestionType, SortDataType.Cost));
+            m_questionType = JsonWrapper.AsEnum<SortDataType>(JsonWrapper.GetValueOrDefault(dataDict, k_keyQuestionType, SortDataType.Cost));
             m_reference = JsonWrapper.AsString(JsonWrapper.GetValueOrDefault(dataDict, k_keyReference, string.Empty));
             if (dataDict.ContainsKey(k_keyPlacedCards))
             {

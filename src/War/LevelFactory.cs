@@ -32,9 +32,7 @@ namespace War
 
         public SinglePlayerController CreateLevel(SinglePlayerView levelView, LevelData levelData)
         {
-            SinglePlayerController controller = new SinglePlayerController(m_ownerDirector, levelView, levelData);
-            
-            return controller;
+            return new SinglePlayerController(m_ownerDirector, levelView, levelData);
         }
 
         /// <summary>
@@ -81,8 +79,7 @@ namespace War
         
         public MultiPlayerController CreateMultiplayerLevel(MultiPlayerView levelView, MultiPlayerPeer multiPlayerPeer)
         {
-            MultiPlayerController controller = new MultiPlayerController(m_ownerDirector, levelView, multiPlayerPeer);
-            return controller;
+            return new MultiPlayerController(m_ownerDirector, levelView, multiPlayerPeer);
         }
 
     }

@@ -19,7 +19,7 @@ namespace War
         {
             // The controller is not kept here; the object lives on through the references passed
             // to it.
-            LobbyController lobbyController = new LobbyController(this, m_lobbyView, m_photonConnection);
+            new LobbyController(this, m_lobbyView, m_photonConnection);
         }
     }
 }

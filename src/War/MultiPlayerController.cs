@@ -465,7 +465,7 @@ namespace War
 
 				// The non-master moves second, so an opponent counter of 0 on its turn means this
 				// placement is its final chance to match the master.
-				bool isLastCard = ((!PhotonNetwork.isMasterClient && m_multiPlayerView.OpponentInfoView.GetCounterAmount() == 0));
+				bool isLastCard = !PhotonNetwork.isMasterClient && m_multiPlayerView.OpponentInfoView.GetCounterAmount() == 0;
 				if(isLastCard)
 				{
 					m_multiPlayerView.ShowLastChance ();
@@ -720,8 +720,7 @@ namespace War
 				metricResult = "Lose";
 			}
 
-			string eventName = MetricsIdentifiers.k_playedMP;
-			m_attributionService.LogCustomEvent(eventName);
+			m_attributionService.LogCustomEvent(MetricsIdentifiers.k_playedMP);
 			m_metricsService.LogEvent("Multiplayer", "End", metricResult);
 
 			if(m_giveRewards)
@@ -925,7 +924,7 @@ namespace War
 		/// </summary>
 		private sealed class MultiPlayerControllerFSM : FSMData
 		{
-			public MultiPlayerControllerFSM() : base()
+			public MultiPlayerControllerFSM()
 			{
 				//Define all the transition pairs of states where the action applied to the machine will result in give another state as a result	
 				AddTransitionInfo<Action, State> (Action.Intro, State.Initialising, State.Introducing);

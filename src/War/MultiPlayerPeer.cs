@@ -138,10 +138,9 @@ namespace War
         {
             if (!PhotonNetwork.offlineMode)
             {
-                string jsonData = string.Empty;
                 // The payload is unused but kept so the RPC signature matches the receiving
                 // method.
-                photonView.RPC("OnEndedTurn", PhotonTargets.Others, jsonData );
+                photonView.RPC("OnEndedTurn", PhotonTargets.Others, string.Empty);
             }
 
             OnPlayerEndedTurn.SafeInvoke();
@@ -157,8 +156,7 @@ namespace War
         {
             if (!PhotonNetwork.offlineMode)
             {
-                string jsonData = string.Empty;
-                photonView.RPC("OnEndedGame", PhotonTargets.Others, jsonData);
+                photonView.RPC("OnEndedGame", PhotonTargets.Others, string.Empty);
             }
 
             OnPlayerEndedGame.SafeInvoke();

@@ -25,8 +25,7 @@ namespace War
             // away.
             PowerupView powerupView = powerupGO.GetComponent<PowerupView>();
 
-            PowerupController controller = new PowerupController(m_ownerDirector, powerupView, powerupType);
-            return controller;
+            return new PowerupController(m_ownerDirector, powerupView, powerupType);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace War
             SceneService sceneService = GlobalDirector.Service<SceneService>();
 
             // When unloading, the scene name and enum are ignored.
-            if (m_unloadScene == true)
+            if (m_unloadScene)
             {
                 sceneService.UnloadScene(sceneService.GetActiveScene());
             }

@@ -91,7 +91,7 @@ namespace War
             m_localisationService = GlobalDirector.Service<LocalisationService>();
             
             m_attributionService = GlobalDirector.Service<AttributionService>();
-            m_metricsService = GlobalDirector.Service<FrameworkOverlay.MetricsService>();
+            m_metricsService = GlobalDirector.Service<MetricsService>();
 
             // Idling has an end action so the view events subscribed on entry are removed when the
             // state ends.
@@ -304,7 +304,7 @@ namespace War
 
             // An unlocked cover is only equipped, at no cost. Equipping uses the view's GameObject
             // name, not the cover data id.
-            if (coverView.IsUnlocked() == true)
+            if (coverView.IsUnlocked())
             {
                 PopupYesNoView popup = m_popupService.QueuePopup(PopupIdentifiers.k_popupQuestion) as PopupYesNoView;
                 popup.SetHeaderText(m_localisationService.GetGameText("EquipCoverHeader"));
@@ -470,7 +470,7 @@ namespace War
                     string purchaseMetricsID = string.Format(MetricsIdentifiers.k_shopBoughtFormat, purchaseTypeID);
                     m_attributionService.LogCustomEvent(purchaseMetricsID);
 
-                    m_metricsService.LogSinkCreditsEvent(cost, FrameworkOverlay.MetricsIdentifiers.k_typePurchase, purchaseTypeID);
+                    m_metricsService.LogSinkCreditsEvent(cost, MetricsIdentifiers.k_typePurchase, purchaseTypeID);
 
                     // Return success to the callback.
                     callback?.Invoke(true);

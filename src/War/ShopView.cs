@@ -129,7 +129,7 @@ namespace War
 
         private void OnCoverTapped(CoverView selectedView)
         {
-            OnCoverSelected?.Invoke((CoverView)selectedView);
+            OnCoverSelected?.Invoke(selectedView);
         }
 
         private void OnIAPTapped(IAPView iapView)

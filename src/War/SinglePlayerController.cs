@@ -45,7 +45,7 @@ namespace War
 				Lose,
 			}
 
-			public SinglePlayerControllerFSM() : base()
+			public SinglePlayerControllerFSM()
 			{
 				// Only Introducing and Placing can lead to Winning, and only DitchingCard can lead
 				// to Losing; every side state returns to Playing through Play.

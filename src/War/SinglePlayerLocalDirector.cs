@@ -39,7 +39,7 @@ namespace War
 			{
 				levelController = m_levelFactory.CreateLevel(m_levelView, s_levelData);
 			}
-			else if(s_random == true)
+			else if(s_random)
 			{
 				levelController = m_levelFactory.CreatePracticeLevel(m_levelView, 3);
 			}
@@ -54,7 +54,7 @@ namespace War
 
 			if(levelController != null)
 			{
-				ConnectionService connectionService = GlobalDirector.Service<FrameworkOverlay.ConnectionService>();
+				ConnectionService connectionService = GlobalDirector.Service<ConnectionService>();
 				// The exit scene is only set once a connection exists; s_exitSceneID is read at
 				// that moment, not now.
 				connectionService.CallWhenConnected( delegate ()

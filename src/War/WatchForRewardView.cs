@@ -49,7 +49,7 @@ namespace War
         {
             // Ignores taps while an ad is showing, so one view cannot stack ad requests or
             // double-pay.
-            if (m_watching == false)
+            if (!m_watching)
             {
                 m_watching = true;
                 m_audioService.PlaySFX(AudioIdentifiers.k_buttonPressed);
