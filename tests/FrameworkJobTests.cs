@@ -360,7 +360,7 @@ namespace Tests
 			Service<TutorialService>().ShowShopOpened(() => calls++);
 			Assert.Equal(2, calls);
 			Assert.Null(Find<PopupView>());
-			Assert.Equal(1, Service<FirstEncounterService>().GetNumberOfTimesEcountered("Tutorial_ShopOpened"));
+			Assert.Equal(1, Service<FirstEncounterService>().GetNumberOfTimesEncountered("Tutorial_ShopOpened"));
 
 			Service<FirstEncounterService>().ClearEncounters();
 			m_log.Clear();

@@ -30,7 +30,7 @@ namespace FrameworkOverlay
       m_achievementService = GlobalDirector.Service<AchievementService>();
       // The handler only sets a flag, so the view work waits until the idling update rather than
       // running inside the service call.
-      m_achievementService.OnAchievementsChanged += OnAchievementsUpdated;
+      m_achievementService.OnAchievementsChanged += OnAchievementsChanged;
 
       m_bankService = GlobalDirector.Service<BankService>();
       m_globalBankService = GlobalDirector.Service<GlobalBankService>();
@@ -179,7 +179,7 @@ namespace FrameworkOverlay
       m_achievementsPageView.RefreshCurrency(balance.m_current);
     }
 
-    private void OnAchievementsUpdated(List<AchievementModel> achievementModel)
+    private void OnAchievementsChanged(List<AchievementModel> achievements)
     {
       m_refreshRequest = true;
     }

@@ -41,7 +41,7 @@ public sealed class FirstEncounterService : Service, ISavable, ISerializable
     public void SetEncountered(string eventID)
     {
         // Counts from 1: an unseen ID becomes 1 and an ID seen twice becomes 3.
-        m_encounters.AddOrUpdate(eventID, GetNumberOfTimesEcountered(eventID)+1);
+        m_encounters.AddOrUpdate(eventID, GetNumberOfTimesEncountered(eventID)+1);
         this.Save();
     } // End of SetEncountered().
 
@@ -62,11 +62,11 @@ public sealed class FirstEncounterService : Service, ISavable, ISerializable
     // Returns whether an event has been encountered or not.
     public bool IsEncountered(string eventID)
     {
-        return GetNumberOfTimesEcountered(eventID) > 0;
+        return GetNumberOfTimesEncountered(eventID) > 0;
     } // End of IsEncountered().
 
     // Returns the number of times an event was encountered.
-    public int GetNumberOfTimesEcountered(string eventID)
+    public int GetNumberOfTimesEncountered(string eventID)
     {
         int timesEncountered = 0;
 

@@ -67,16 +67,16 @@ namespace FrameworkOverlay
         /// <param name="result">Result.</param>
 		private void OnGetFileMeta(GetFilesResponse result)
 		{
-			bool checksumFound = false;
+			bool fileFound = false;
 			// Only the first file in the metadata is downloaded. Any others are ignored.
 			foreach (var eachFilePair in result.Metadata)
 			{
-				checksumFound = true;
+				fileFound = true;
 				GetActualFile(eachFilePair.Value);
 				break;
 			}
 
-			if(!checksumFound)
+			if(!fileFound)
 			{
 				// An entity with no files counts as success with an empty dictionary, not as an
 				// error.
@@ -95,10 +95,10 @@ namespace FrameworkOverlay
 			(string stringData) => {
 				// Parse failures are caught and sent to the error callback, so a bad file does not
 				// throw out of the request callback; the success callback runs outside the catch.
-				Dictionary<string, object> valuePair;
+				Dictionary<string, object> data;
 				try
 				{
-					valuePair = JsonWrapper.AsDictionary(JsonWrapper.Deserialize(stringData), true);
+					data = JsonWrapper.AsDictionary(JsonWrapper.Deserialize(stringData), true);
 				}
 				catch(Exception e)
 				{
@@ -106,7 +106,7 @@ namespace FrameworkOverlay
 					m_downloadErrorCallback.SafeInvoke();
 					return;
 				}
-				m_downloadSuccessCallback.SafeInvoke(valuePair);
+				m_downloadSuccessCallback.SafeInvoke(data);
 			},
 			() => { 
 				Debug.LogError("GetActualFile - RequestText didn't work - " + m_fileName);
