@@ -101,12 +101,10 @@ namespace FrameworkOverlay
       // An empty or null game ID means the currently logged-in game; the same rule holds for every
       // lookup below.
       string requestedGameID = string.IsNullOrEmpty(gameID) ? m_loginService.m_gameID : gameID;
-      AchievementModel achievementModel = m_achievementModels.Find((AchievementModel item) =>
+      return m_achievementModels.Find((AchievementModel item) =>
       {
         return item.m_achievementData.m_index == index && item.m_achievementData.m_gameID == requestedGameID;
       });
-
-      return achievementModel;
     }
 
     /// <summary>
@@ -123,12 +121,10 @@ namespace FrameworkOverlay
     public List<AchievementModel> GetUnlockedAchievements(string gameID = "")
     {
       string requestedGameID = string.IsNullOrEmpty(gameID) ? m_loginService.m_gameID : gameID;
-      List<AchievementModel> achievementList = m_achievementModels.FindAll((AchievementModel item) =>
+      return m_achievementModels.FindAll((AchievementModel item) =>
       {
         return item.m_unlocked && item.m_achievementData.m_gameID == requestedGameID;
       });
-
-      return achievementList;
     }
 
     /// <summary>
@@ -137,12 +133,10 @@ namespace FrameworkOverlay
     public List<AchievementModel> GetAchievementsForGame(string gameID = "")
     {
       string requestedGameID = string.IsNullOrEmpty(gameID) ? m_loginService.m_gameID : gameID;
-      List<AchievementModel> achievementList = m_achievementModels.FindAll((AchievementModel item) =>
+      return m_achievementModels.FindAll((AchievementModel item) =>
       {
         return item.m_achievementData.m_gameID == requestedGameID;
       });
-
-      return achievementList;
     }
 
     /// <summary>

@@ -96,8 +96,7 @@ namespace FrameworkOverlay
     {
       List<AchievementModel> achievementsUnlocked = achievements.FindAll((AchievementModel item) =>
       {
-        bool unlocked = true;
-        return item.m_unlocked == unlocked;
+        return item.m_unlocked;
       });
 
       m_currencyPanel.SetAchievementsAmount(achievementsUnlocked.Count, achievements.Count);

@@ -89,11 +89,9 @@ namespace FrameworkOverlay {
 
 			//---ISavable Functions---//
 			public object Serialize() {
-				JsonDictionary data = new JsonDictionary {
+				return new JsonDictionary {
 					{ k_keyAdAttempt, m_currentAttempt }
 				};
-
-				return data;
 			}
 
 			public void Deserialize(object data) {
@@ -351,9 +349,7 @@ namespace FrameworkOverlay {
 					personalisedAds = "0";
 				}
 
-				AdRequest request = new AdRequest.Builder().AddExtra("npa", personalisedAds).Build();
-
-				return request;
+				return new AdRequest.Builder().AddExtra("npa", personalisedAds).Build();
 			}
 			//---
 	}

@@ -148,7 +148,7 @@ namespace FrameworkOverlay
         public void Initialise(string gameID)
         {
             // The sequence is started only once. Later calls with another game ID are ignored.
-            if (m_initialised == false)
+            if (!m_initialised)
             {
                 m_initialised = true;
                 m_loginService.SetGameID(gameID);
@@ -183,10 +183,10 @@ namespace FrameworkOverlay
         {
             // The popups are only queued when not online, yet the callback is registered through
             // CallWhenConnected in every case.
-            if (m_isOnline == false)
+            if (!m_isOnline)
             {
                 m_connected = false;
-                if (m_allowOffline == false)
+                if (!m_allowOffline)
                 {
                     PopupView popupView = m_popupService.QueuePopup(PopupIdentifiers.k_popupInfo);
                     popupView.SetHeaderText(m_localisationService.GetFrameworkText("OfflineHeader"));
@@ -358,7 +358,7 @@ namespace FrameworkOverlay
                                 popupView.SetConfirmButtonText(m_localisationService.GetFrameworkText("Retry"));
                                 popupView.OnPopupDecided += (bool confirmed) =>
                                 {
-                                    if (confirmed == false)
+                                    if (!confirmed)
                                     {
                                         // Declining the retry counts as giving up on Facebook. The
                                         // counter is reset and the login retried without it.
@@ -376,7 +376,7 @@ namespace FrameworkOverlay
                         {
                             // When offline play is not allowed, the player can only retry.
                             // Otherwise a missing connection silently skips to cached data.
-                            if (m_allowOffline == false)
+                            if (!m_allowOffline)
                             {
                                 PopupView popupView = m_popupService.QueuePopup(PopupIdentifiers.k_popupInfo);
                                 popupView.SetHeaderText("Offline");
@@ -514,7 +514,7 @@ namespace FrameworkOverlay
             {
                 // The policy call is not awaited. The flag is written only on success, so a failed
                 // attempt is repeated on a later run.
-                if (PlayerPrefs.HasKey(k_keyPolicySet) == false)
+                if (!PlayerPrefs.HasKey(k_keyPolicySet))
                 {
                     m_serverDataService.InitialisePolicy((bool success) =>
                     {
@@ -528,7 +528,7 @@ namespace FrameworkOverlay
                 string gameID = GameSettings.Instance().m_gameID;
                 // A default game entry is only written for logged-in players whose global data
                 // lacks this game ID. Offline players never write server data here.
-                if (m_loggedIn && dictionary.ContainsKey(gameID) == false)
+                if (m_loggedIn && !dictionary.ContainsKey(gameID))
                 {
                     GameDetailData gameDetailData = new GameDetailData();
                     Dictionary<string, object> data = JsonWrapper.AsDictionary(gameDetailData.Serialize(), true);

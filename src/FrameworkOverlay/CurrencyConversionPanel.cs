@@ -89,7 +89,7 @@ namespace FrameworkOverlay
       {
         // Setting normalizedValue may call this handler again through the slider event; the
         // snapped value is already stable, so a second pass changes nothing.
-        m_slider.normalizedValue = (float)m_amountToConvert / (float)m_currentAmount;
+        m_slider.normalizedValue = (float)m_amountToConvert / m_currentAmount;
       }
 
       int credits = m_bankService.GetBalance("credits");

@@ -54,8 +54,7 @@ namespace FrameworkOverlay {
 			if (m_connectionService.m_isOnline) {
 				m_serverDataService.RetrieveTitleData("Conversion", delegate (Dictionary<string, object> dictionary) {
 					if (dictionary.ContainsKey(globalCurrency)) {
-						float conversionRate = (JsonWrapper.AsFloat(dictionary[globalCurrency]));
-						callback.SafeInvoke(conversionRate);
+						callback.SafeInvoke(JsonWrapper.AsFloat(dictionary[globalCurrency]));
 					} else {
 						callback.SafeInvoke(0);
 					}

@@ -133,7 +133,7 @@ namespace FrameworkOverlay
         {
             // The opt-in is asked once. Any saved answer, yes or no, skips it, and it is never
             // asked when ads are off.
-            if ((!GameSettings.Instance().AdsEnabled) || (PlayerPrefs.HasKey(k_keyAdOptIn)))
+            if (!GameSettings.Instance().AdsEnabled || PlayerPrefs.HasKey(k_keyAdOptIn))
             {
                 callback.SafeInvoke();
             }

@@ -351,7 +351,7 @@ namespace FrameworkOverlay
                             progressList.Add(progress[i]); //is not a number - send to array and check it later
                         }
                     }
-                    else if ((i < (progress.Length - 1)))
+                    else if (i < progress.Length - 1)
                     {
                         progressList.Add(progress[i]);
                     }

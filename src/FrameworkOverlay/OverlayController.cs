@@ -60,7 +60,7 @@ public class OverlayGlobalDirector : CoreFramework.GlobalDirector
 
         // Google Play is registered only on Android and only when the game settings enable it;
         // elsewhere lookups of it find nothing.
-        if (((Application.platform == RuntimePlatform.Android) && GameSettings.Instance().GoogleEnabled))
+        if (Application.platform == RuntimePlatform.Android && GameSettings.Instance().GoogleEnabled)
         {
             m_serviceSupplier.RegisterService<GooglePlayService>();
         }
@@ -119,7 +119,7 @@ public class OverlayGlobalDirector : CoreFramework.GlobalDirector
         m_metadataService.SetDefaultLoader(typeof(GameData), typeof(GameDataLoader));
         m_metadataService.SetDefaultLoader(typeof(AchievementData), typeof(AchievementDataLoader));
         m_metadataService.SetDefaultLoader(typeof(LocalisedTextData), typeof(LocalisedTextLoader));
-    } // AddServices().
+    } // OnStartAddServicesState().
 
     // Back to Startup.
     // ----------------
